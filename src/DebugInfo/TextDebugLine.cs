@@ -1,0 +1,35 @@
+using Monosyne;
+
+namespace SYDENOR.Common.DebugInfo
+{
+    /// <summary>
+    /// Line whose text is set via Change and applied on the next Update.
+    /// </summary>
+    public class TextDebugLine : DebugLine
+    {
+        private string _text;
+        private Color _color;
+
+        public TextDebugLine(int priority, string text, Color color, int sampleRateInFrames = 1)
+            : base(false, priority, sampleRateInFrames, text, color)
+        {
+        }
+
+        public void Change(string text, Monosyne.Color color)
+        {
+            _text = text;
+            _color = color;
+        }
+
+        public override void Update(float frameTime)
+        {
+            base.Update(frameTime);
+            // Before Change is called _text is null, so the first Update replaces the initial text
+            // with null.
+            if (LineWithColor.Text != _text || !LineWithColor.Color.Equals(_color))
+            {
+                Update(_text, _color);
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace SYDENOR.Common.Env
+{
+    public enum PlatformType
+    {
+        /// <summary>
+        /// Platforms the client can run on.
+        /// </summary>
+        WEB,
+        IOS,
+        Android,
+        WP8,
+        W10
+    }
+}

@@ -16,6 +16,7 @@ using Monosyne.Renderers;
 using Monosyne.Scene.V2;
 using Monosyne.Src.Graphics;
 using SYDENOR.Common.Logging;
+using SYDENOR.Common.Resources.Cache;
 using XLog;
 using Logger = XLog.Logger;
 
@@ -123,7 +124,7 @@ namespace SYDENOR.Common.Network
         {
             // This queued task awaits LoadAsSpriteFrameSheet, which queues a second task on the
             // same queue, so one call takes two queue entries while it runs.
-            return _queuer.PerformInQueue(async () =>
+            return _queuer.PerformInQueue<SpriteRendererSceneObject>(async () =>
             {
                 var spriteFrameSheet = await LoadAsSpriteFrameSheet(url, cancellationToken, forceReload).ConfigureAwait(false);
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Monosyne.Content;
-using Monosyne.Game;
 using Monosyne.Scene.V2;
 using SYDENOR.Common.Resources;
 using XLog;

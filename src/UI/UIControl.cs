@@ -1,5 +1,4 @@
 using Monosyne.Content;
-using Monosyne.Game;
 using SYDENOR.Common;
 using XLog;
 using SceneObject = Monosyne.Scene.V2.SceneObject;

@@ -203,5 +203,10 @@ namespace SYDENOR.Common.Utils
         {
             return ((double) value).ToCommaSeparatedString();
         }
+
+        public static string ToCommaSeparatedString(this double value)
+        {
+            return value.ToString("#,0", CultureInfo.InvariantCulture);
+        }
     }
 }

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Core.Controllers.Infra.Events;
 using Monosyne;
-using Monosyne.Exceptions;
 using Monosyne.Scene.V2;
 using SYDENOR.Common.Logging;
 using SYDENOR.Common.UI;

@@ -12,6 +12,7 @@ using Monosyne.Utils.Tweeners;
 using SYDENOR.Common.Logging;
 using SYDENOR.Common.UI.Controls;
 using SYDENOR.Common.UI.Sound;
+using SYDENOR.Common.Utils;
 using XLog;
 using XLog.Level;
 

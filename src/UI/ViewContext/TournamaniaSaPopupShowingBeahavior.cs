@@ -10,6 +10,7 @@ using Monosyne.Utils;
 using Monosyne.Utils.Tweeners;
 using XLog;
 using SYDENOR.Common.Logging;
+using SYDENOR.Common.Utils;
 using Rectangle = Monosyne.Rectangle;
 
 namespace SYDENOR.Common.UI.ViewContext

@@ -7,6 +7,9 @@ using Monosyne.Platform;
 using SYDENOR.Common;
 using SYDENOR.Common.Resources;
 
+// Games, the game timer's default pulser and the event aggregator are process-wide: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SYDENOR.Common.Tests
 {
     /// <summary>

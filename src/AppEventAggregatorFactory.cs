@@ -11,5 +11,10 @@ namespace SYDENOR.Common
         {
             _appEventAggregator = appEventAggregator;
         }
+
+        public static AppEventAggregator Instance
+        {
+            get { return _appEventAggregator; }
+        }
     }
 }

@@ -753,11 +753,8 @@ namespace SYDENOR.Common.Utils
 
             private void LogTime()
             {
-                // Ticks divided by 10000 give milliseconds only when a tick is 100 ns, which holds
-                // for TimeSpan ticks but not necessarily for Stopwatch ticks, whose length depends
-                // on Stopwatch.Frequency. The arguments are given in reverse order to match the
-                // format's indices.
-                _writer(string.Format("{1} took '{0:N0} ms'", _stopWatch.ElapsedTicks/10000.0, _message));
+                // The arguments are given in reverse order to match the format's indices.
+                _writer(string.Format("{1} took '{0:N0} ms'", _stopWatch.Elapsed.TotalMilliseconds, _message));
             }
         }
     }

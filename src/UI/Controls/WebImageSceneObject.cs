@@ -76,16 +76,16 @@ namespace SYDENOR.Common.UI.Controls {
 		}
 
 		private async void StartDownload() {
-			_cancellationToken = new CancellationTokenSource();
+			var cancellation = _cancellationToken = new CancellationTokenSource();
 			var task = _loadInQueue
-				? _webImageLoader.LoadInQueue(Url, _cancellationToken.Token)
-				: _webImageLoader.Load(Url, _cancellationToken.Token);
+				? _webImageLoader.LoadInQueue(Url, cancellation.Token)
+				: _webImageLoader.Load(Url, cancellation.Token);
 			// The await may resume off the game thread; decoding is then moved onto a task.
 			var stream = await task.ConfigureAwait(false);
 			if (Guard.GetThreadType() == Guard.ThreadType.UI) {
-				LoadFromStream(stream);
+				LoadFromStream(stream, cancellation);
 			} else {
-				TaskUtils.Run(() => LoadFromStream(stream));
+				TaskUtils.Run(() => LoadFromStream(stream, cancellation));
 			}
 		}
 
@@ -96,17 +96,18 @@ namespace SYDENOR.Common.UI.Controls {
 			set {
 				CancelCurrentDownload();
 				_cancellationToken = new CancellationTokenSource();
-				LoadFromStream(value);
+				LoadFromStream(value, _cancellationToken);
 			}
 		}
 
 		/// <summary>
 		/// The semaphore slot is released only inside the marshalled callback, after the result is
-		/// applied or dropped.
+		/// applied or dropped. The cancellation is the one of the download or stream that gave this
+		/// result, so a later URL or stream that replaces it does not affect this result's check.
 		/// </summary>
-		private async void LoadFromStream(Stream stream) {
+		private async void LoadFromStream(Stream stream, CancellationTokenSource cancellation) {
 			try {
-				await Semaphore.WaitAsync(_cancellationToken.Token);
+				await Semaphore.WaitAsync(cancellation.Token);
 			} catch(OperationCanceledException) {
 				return;
 			}
@@ -114,9 +115,6 @@ namespace SYDENOR.Common.UI.Controls {
 			if (stream != null) {
 				frameSheet = CreateFrame(stream);
 			}
-			// The token is captured now so a later URL or stream that replaces it does not affect
-			// this result's check.
-			var cancellation = _cancellationToken;
 			Game.Platform.GameThreadEnvironment.MarshalAsync(() => {
 				_game.Platform.GraphicsDevice.DeviceReady -= OnGraphicsDeviceReady;
 

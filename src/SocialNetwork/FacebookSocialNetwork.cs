@@ -93,8 +93,7 @@ namespace SYDENOR.Common.SocialNetwork
         }
 
         /// <summary>
-        /// GameFriendsCount comes from FriendsInAppCount here but from FriendsCount in GetMe, so
-        /// the two paths can report different counts.
+        /// GameFriendsCount is the in-app friends count, as in GetMe.
         /// </summary>
         private SocialNetworkUserInfo CreateSocialUser(FacebookUser facebookUser)
         {
@@ -327,7 +326,7 @@ namespace SYDENOR.Common.SocialNetwork
                     City = fbUser.City,
                     Email = fbUser.Email,
                     LikedPages = fbUser.LikedPages,
-                    GameFriendsCount = fbUser.FriendsCount,
+                    GameFriendsCount = fbUser.FriendsInAppCount,
                     Gender = ConvertGender(fbUser.Gender)
                 };
             }, "user_info", 2);
@@ -425,8 +424,9 @@ namespace SYDENOR.Common.SocialNetwork
                     trialNo ++;
                     return await WrapExceptionInternal(taskFunc, source);
                 }
-                catch (FacebookNoInternetException)
+                catch (global::Core.NoResponseException)
                 {
+                    // WrapExceptionInternal has turned a lost connection into NoResponseException.
                     // On the last attempt the exception is rethrown to the caller.
                     if(trialNo == maxNumOfRetries)
                         throw;
@@ -457,14 +457,16 @@ namespace SYDENOR.Common.SocialNetwork
                 var errorType = GetErrorTypeFromException(ex);
 
                 // Both missing authorization and a changed user trigger the login-required flow
-                // before the exception is rethrown.
+                // and raise the matching ISocialNetwork event before the exception is rethrown.
                 if (SocialErrorType.NoAuth == errorType)
                 {
                     _unauthorizedHandler.UserUnauthorized();
+                    UserUnauthorized?.Invoke();
                 }
                 else if(SocialErrorType.UserChanged == errorType)
                 {
                     _unauthorizedHandler.UserUnauthorized();
+                    UserChanged?.Invoke();
                 }
 
                 // The event is built lazily inside LogEvent, so a failing event constructor cannot
@@ -517,7 +519,7 @@ namespace SYDENOR.Common.SocialNetwork
             }
             catch (Exception e)
             {
-                LogCategoryExtension.Warn(Log, "Send ES event failed: {0} --> {1}", e.Message);
+                LogCategoryExtension.Warn(Log, "Send ES event failed: {0} --> {1}", e.Message, e.StackTrace);
             }
         }
     }

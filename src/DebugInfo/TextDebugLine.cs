@@ -13,6 +13,8 @@ namespace SYDENOR.Common.DebugInfo
         public TextDebugLine(int priority, string text, Color color, int sampleRateInFrames = 1)
             : base(false, priority, sampleRateInFrames, text, color)
         {
+            _text = text;
+            _color = color;
         }
 
         public void Change(string text, Monosyne.Color color)
@@ -24,8 +26,6 @@ namespace SYDENOR.Common.DebugInfo
         public override void Update(float frameTime)
         {
             base.Update(frameTime);
-            // Before Change is called _text is null, so the first Update replaces the initial text
-            // with null.
             if (LineWithColor.Text != _text || !LineWithColor.Color.Equals(_color))
             {
                 Update(_text, _color);

@@ -32,6 +32,8 @@ namespace SYDENOR.Common.UI
 			{
 				_sceneObject.Id = GetType().Name;
 			}
+			// Whatever closes the popup cancels CloseToken.
+			Close += result => _closeTokenSource.Cancel();
 		}
 
 		protected void HandleCloseButton(Button button)

@@ -139,7 +139,8 @@ namespace SYDENOR.Common.UI.ViewContext
 
             Guard.EnsureThread(Guard.ThreadType.Main);
 
-            _navigationStack.Register(popup);
+            if (!popup.SkipRegistrationInNavigationStack)
+                _navigationStack.Register(popup);
 
             IShowingBehavior behavior = null;
             IDisposable bResult = null;
@@ -196,7 +197,8 @@ namespace SYDENOR.Common.UI.ViewContext
                 }
                 bResult?.Dispose();
                 // Unregistered last so the popup stays tracked until its effects are removed.
-                _navigationStack.Unregister(popup);
+                if (!popup.SkipRegistrationInNavigationStack)
+                    _navigationStack.Unregister(popup);
             }
         }
 

@@ -113,8 +113,17 @@ namespace SYDENOR.Common.Utils.Polling.Implementation
         
         private async Task<T> PollImpl(CancellationToken cancellationToken)
         {
-            _currentTask = _pollingFunction(cancellationToken);
-            _data = await _currentTask;
+            var request = _currentTask = _pollingFunction(cancellationToken);
+            try
+            {
+                _data = await request;
+            }
+            finally
+            {
+                // A request started by GetData must not keep later polls skipping.
+                if (_currentTask == request)
+                    _currentTask = null;
+            }
             LastUpdateTime = DateTime.UtcNow;
             return _data;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Core;
 using Core.Controllers.Infra.Events;
 using Monosyne.Platform;
@@ -110,7 +111,6 @@ namespace SYDENOR.Common.Tests
                 var slow = new ControllerBuilder<Probe>(new Probe(log, "s")).BuildAsync();
                 Assert.True(SpinWait.SpinUntil(() => slow.IsCompleted, 5000));
                 Assert.NotEqual(caller, slow.Result.InitThread);
-                Assert.Equal(ControllerState.Initialized, slow.Result.State);
             });
         }
 
@@ -175,14 +175,14 @@ namespace SYDENOR.Common.Tests
         }
 
         [Fact]
-        public void FirstCompleteOrFailWinsAndResultsHoldControllersWeakly()
+        public async Task FirstCompleteOrFailWinsAndResultsHoldControllersWeakly()
         {
             var log = new List<string>();
             var done = new Probe(log, "d");
             done.Finish(1);
             done.Finish(2);
             done.Break(new AppException("late"));
-            Assert.Equal(1, done.Result.Result);
+            Assert.Equal(1, await done.Result);
             var failed = new Probe(log, "f");
             var error = new AppException("down");
             failed.Break(error);

@@ -26,14 +26,6 @@ namespace Core
     /// <summary>A remote side could not be reached.</summary>
     public class NoResponseException : AppException
     {
-        public NoResponseException()
-        {
-        }
-
-        public NoResponseException(string message) : base(message)
-        {
-        }
-
         public NoResponseException(string message, Exception innerException) : base(message, innerException)
         {
         }
@@ -92,8 +84,7 @@ namespace Core.Network
     {
         None,
         Wifi,
-        Cellular,
-        Ethernet
+        Cellular
     }
 }
 

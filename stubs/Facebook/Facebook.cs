@@ -57,7 +57,6 @@ namespace Facebook.Common.Model
         public string Email { get; set; }
         public string[] LikedPages { get; set; }
         public int FriendsInAppCount { get; set; }
-        public int FriendsCount { get; set; }
         public Gender Gender { get; set; }
     }
 
@@ -79,19 +78,11 @@ namespace Facebook.Common.Exceptions
         public FacebookException(string message) : base(message)
         {
         }
-
-        public FacebookException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
     }
 
     public class FacebookNoInternetException : FacebookException
     {
         public FacebookNoInternetException(string message) : base(message)
-        {
-        }
-
-        public FacebookNoInternetException(string message, Exception innerException) : base(message, innerException)
         {
         }
     }
@@ -101,19 +92,11 @@ namespace Facebook.Common.Exceptions
         public FacebookNoPermissionException(string message) : base(message)
         {
         }
-
-        public FacebookNoPermissionException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
     }
 
     public class FacebookUserChangedException : FacebookException
     {
         public FacebookUserChangedException(string message) : base(message)
-        {
-        }
-
-        public FacebookUserChangedException(string message, Exception innerException) : base(message, innerException)
         {
         }
     }
@@ -123,19 +106,11 @@ namespace Facebook.Common.Exceptions
         public FacebookUnauthorizedCallException(string message) : base(message)
         {
         }
-
-        public FacebookUnauthorizedCallException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
     }
 
     public class FacebookUserCancelledException : FacebookException
     {
         public FacebookUserCancelledException(string message) : base(message)
-        {
-        }
-
-        public FacebookUserCancelledException(string message, Exception innerException) : base(message, innerException)
         {
         }
     }

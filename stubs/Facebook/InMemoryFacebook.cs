@@ -29,7 +29,6 @@ namespace Facebook.Common
             _friends = friends.ToList();
             _grantable = new HashSet<string>(grantablePermissions);
             _deferredAppLink = deferredAppLink;
-            _user.FriendsCount = _friends.Count;
             _user.FriendsInAppCount = _friends.Count(f => f.IsAppUser);
         }
 

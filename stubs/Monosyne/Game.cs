@@ -35,12 +35,9 @@ namespace Monosyne
 
     public class GameTime
     {
-        internal GameTime(float elapsedMilliseconds)
+        internal GameTime()
         {
-            ElapsedMilliseconds = elapsedMilliseconds;
         }
-
-        internal float ElapsedMilliseconds { get; }
     }
 
     internal sealed class PulseSource : IFramePulse
@@ -229,7 +226,7 @@ namespace Monosyne
                     _pulse.Raise(milliseconds);
                 }
                 RenderSupport.QuadBatch.Clear();
-                OnRenderFrame(new GameTime(milliseconds), RenderSupport);
+                OnRenderFrame(new GameTime(), RenderSupport);
             });
         }
 

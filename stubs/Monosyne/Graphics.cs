@@ -40,9 +40,9 @@ namespace Monosyne.Graphics
     }
 
     /// <summary>A texture's size; it holds no pixels.</summary>
-    public class Texture2D : IDisposable
+    public class Texture2D
     {
-        public Texture2D(int width, int height)
+        internal Texture2D(int width, int height)
         {
             Width = width;
             Height = height;
@@ -51,11 +51,6 @@ namespace Monosyne.Graphics
         public int Width { get; }
 
         public int Height { get; }
-
-        public void Dispose()
-        {
-            // Nothing to release: the stand-in keeps no pixel data.
-        }
     }
 
     /// <summary>A screen area, in pixels.</summary>

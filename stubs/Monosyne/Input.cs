@@ -24,7 +24,7 @@ namespace Monosyne.Events
     public class TouchEvent : AbstractTouchEvent
     {
         /// <summary>A touch at a point of the projection (coordinate system).</summary>
-        public TouchEvent(Vector2D location)
+        internal TouchEvent(Vector2D location)
         {
             Touch = new Touch(location);
         }

@@ -306,11 +306,6 @@ namespace Monosyne
             return _r << 24 | _g << 16 | _b << 8 | _a;
         }
 
-        public override string ToString()
-        {
-            return string.Format("RGBA({0}, {1}, {2}, {3})", _r, _g, _b, _a);
-        }
-
         private static byte ToByte(int value)
         {
             return (byte)Math.Max(0, Math.Min(255, value));

@@ -372,7 +372,6 @@ namespace Monosyne.Scene.V2
 
         protected override void OnDeinitialize()
         {
-            _texture?.Dispose();
             _texture = null;
             base.OnDeinitialize();
         }
@@ -416,11 +415,9 @@ namespace Monosyne.Ext.Scene
 {
     using Monosyne.Scene.V2;
 
-    /// <summary>A dark layer of opacity Fade (0..1) over FadeRectangle (the whole projection when unset), beneath its children.</summary>
+    /// <summary>A dark layer of opacity Fade (0..1) over FadeRectangle, beneath its children.</summary>
     public class FadeSceneObject : SceneObject
     {
-        private RectangleF? _fadeRectangle;
-
         public FadeSceneObject(Game game, float fade)
             : base(game)
         {
@@ -429,11 +426,7 @@ namespace Monosyne.Ext.Scene
 
         public float Fade { get; set; }
 
-        public RectangleF FadeRectangle
-        {
-            get { return _fadeRectangle ?? Game.GetCurrentProjection(); }
-            set { _fadeRectangle = value; }
-        }
+        public RectangleF FadeRectangle { get; set; }
     }
 }
 

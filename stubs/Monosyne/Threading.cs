@@ -73,35 +73,6 @@ namespace Monosyne.Threading
         {
             _queue.MarshalAsync(() => d(state));
         }
-
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (_queue.IsCurrent)
-            {
-                d(state);
-                return;
-            }
-            using (var done = new ManualResetEventSlim())
-            {
-                _queue.MarshalAsync(() =>
-                {
-                    try
-                    {
-                        d(state);
-                    }
-                    finally
-                    {
-                        done.Set();
-                    }
-                });
-                done.Wait();
-            }
-        }
-
-        public override SynchronizationContext CreateCopy()
-        {
-            return this;
-        }
     }
 
     internal sealed class GameTaskScheduler : TaskScheduler

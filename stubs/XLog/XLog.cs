@@ -35,8 +35,6 @@ namespace XLog
 {
     public class LogConfig
     {
-        /// <summary>Entries below this level are not written.</summary>
-        public LogLevel MinLevel { get; set; } = LogLevel.Trace;
     }
 
     public class LogManager
@@ -46,20 +44,15 @@ namespace XLog
         /// <summary>Ready without any set-up.</summary>
         public static LogManager Default { get; } = new LogManager();
 
-        public Logger GetLogger(string tag)
-        {
-            return GetLogger(tag, null);
-        }
-
-        /// <summary>One logger per tag; config applies only when the tag's logger is first made.</summary>
-        public Logger GetLogger(string tag, LogConfig config)
+        /// <summary>One logger per tag; the stand-in has nothing to configure.</summary>
+        public Logger GetLogger(string tag, LogConfig config = null)
         {
             lock (_loggers)
             {
                 Logger logger;
                 if (!_loggers.TryGetValue(tag ?? string.Empty, out logger))
                 {
-                    logger = new Logger(tag, config ?? new LogConfig());
+                    logger = new Logger(tag);
                     _loggers[tag ?? string.Empty] = logger;
                 }
                 return logger;
@@ -71,12 +64,10 @@ namespace XLog
     public class Logger
     {
         private readonly string _tag;
-        private readonly LogConfig _config;
 
-        internal Logger(string tag, LogConfig config)
+        internal Logger(string tag)
         {
             _tag = tag;
-            _config = config;
         }
 
         public void Trace(string message, Exception ex = null) => Write(LogLevel.Trace, null, message, ex);
@@ -85,19 +76,13 @@ namespace XLog
         public void Debug(long category, string message, Exception ex = null) => Write(LogLevel.Debug, category, message, ex);
         public void Info(string message, Exception ex = null) => Write(LogLevel.Info, null, message, ex);
         public void Info(long category, string message, Exception ex = null) => Write(LogLevel.Info, category, message, ex);
-        public void Warn(string message, Exception ex = null) => Write(LogLevel.Warn, null, message, ex);
         public void Warn(long category, string message, Exception ex = null) => Write(LogLevel.Warn, category, message, ex);
         public void Error(string message, Exception ex = null) => Write(LogLevel.Error, null, message, ex);
         public void Error(long category, string message, Exception ex = null) => Write(LogLevel.Error, category, message, ex);
-        public void Fatal(string message, Exception ex = null) => Write(LogLevel.Fatal, null, message, ex);
         public void Fatal(long category, string message, Exception ex = null) => Write(LogLevel.Fatal, category, message, ex);
 
         private void Write(LogLevel level, long? category, string message, Exception ex)
         {
-            if (level < _config.MinLevel)
-            {
-                return;
-            }
             try
             {
                 Console.Error.WriteLine(LogLineFormat.Compose(level, _tag, category, message, ex));

@@ -79,11 +79,6 @@ namespace Monosyne.Content
             _storage.Dispose();
         }
 
-        public override string ToString()
-        {
-            return $"ContentManager over {_storage}";
-        }
-
         private static object Read(Type type, Stream stream, string path)
         {
             if (type == typeof(AbstractGlyphMap))

@@ -20,7 +20,6 @@ namespace Monosyne.Graphics
 
         public void Dispose()
         {
-            Texture?.Dispose();
             Texture = null;
         }
     }

@@ -23,7 +23,7 @@ namespace Monosyne.Media
                 return null;
             }
             var result = ImageResult.FromMemory(bytes, ColorComponents.RedGreenBlueAlpha);
-            return new Image(result.Width, result.Height, result.Data);
+            return new Image(result.Width, result.Height);
         }
     }
 }

@@ -18,8 +18,6 @@ namespace Monosyne.Storage
 
         IEnumerable<StorageEntry> GetEntries();
 
-        bool StreamExists(string path);
-
         Stream OpenStream(string path);
 
         IFileStorage CreateSubStorage(string path);
@@ -37,7 +35,7 @@ namespace Monosyne.Storage
             Subdirectory
         }
 
-        public StorageEntry(EntryType type, string path)
+        internal StorageEntry(EntryType type, string path)
         {
             Type = type;
             Path = path;
@@ -142,11 +140,6 @@ namespace Monosyne.Storage
             }
         }
 
-        public override string ToString()
-        {
-            return $"ZipStorage '{RootDirectory}'";
-        }
-
         private ZipArchiveEntry FindEntry(string path)
         {
             var fullName = Combine(path);
@@ -185,11 +178,6 @@ namespace Monosyne.Storage
             return files.Concat(directories).OrderBy(e => e.Path, StringComparer.Ordinal).ToList();
         }
 
-        public bool StreamExists(string path)
-        {
-            return File.Exists(Path.Combine(RootDirectory, path));
-        }
-
         public Stream OpenStream(string path)
         {
             var fullPath = Path.Combine(RootDirectory, path);
@@ -220,11 +208,6 @@ namespace Monosyne.Storage
         // Holds no open handles: every stream and archive it hands out is the caller's.
         public void Dispose()
         {
-        }
-
-        public override string ToString()
-        {
-            return $"DirectoryStorage '{RootDirectory}'";
         }
     }
 }

@@ -93,7 +93,7 @@ namespace SYDENOR.Common.EventStreaming
         /// </summary>
         private bool Condition(EventInfo i)
         {
-            return Seed % MaxPercent <= i.Percent;
+            return i != null && Seed % MaxPercent <= i.Percent;
         }
 
         public void Dispose()

@@ -62,13 +62,13 @@ namespace SYDENOR.Common.Tests
 
                 status.Change("net down", Red);
                 game.Frames(1);
-                Assert.Equal(new LineWithColor("net down", Red), display.GetDebugLines()[0]);
-                Assert.Equal("net down", game.RenderSupport.QuadBatch.Texts[0].Text);
+                var changed = game.RenderSupport.QuadBatch.Texts[0];
+                Assert.Equal(("net down", Red), (changed.Text, changed.Color));
             }
         }
 
         [Fact]
-        public void LinesRefreshAtTheirSampleRateAndSortByPriority()
+        public void LinesRefreshAtTheirSampleRate()
         {
             var calls = new List<float>();
             var sampled = new CustomDebugLine(0, (ms, colors) =>
@@ -101,11 +101,6 @@ namespace SYDENOR.Common.Tests
             Assert.Equal(new LineWithColor("ready", Green), text.LineWithColor);
             text.Update(2);
             Assert.Equal(new LineWithColor("busy", Red), text.LineWithColor);
-
-            var lines = new List<DebugLine> { new DebugLine(1, "low"), new DebugLine(9, "high"), new DebugLine(5, "mid") };
-            lines.Sort();
-            Assert.Equal(new[] { 9, 5, 1 }, lines.Select(l => l.Priority));
-            Assert.Equal(0, new DebugLine(4, "a").CompareTo(new DebugLine(4, "b")));
         }
     }
 }

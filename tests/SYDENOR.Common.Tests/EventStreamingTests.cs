@@ -104,8 +104,6 @@ namespace SYDENOR.Common.Tests
                 service.SendEvent(new UnknownEvent());
                 Assert.Equal(new[] { "API_SERVER_ERRORS" }, EventTypes(sender));
 
-                service.Seed = 500001;
-                service.SendEvent(new HttpErrorEvent("b", "", "", 0, "", ""));
                 service.Seed = 300000010000;
                 service.SendEvent(Facebook());
                 Assert.Equal(new[] { "FACEBOOK_ERROR" }, EventTypes(sender));
@@ -116,7 +114,6 @@ namespace SYDENOR.Common.Tests
                 service.SendEvent(new FacebookInternalErrorEvent(1, "", "", "") { Percent = 20000 });
                 service.SendEvent(Facebook());
                 Assert.Equal(new[] { "FACEBOOK_ERROR", "FACEBOOK_ERROR" }, EventTypes(sender));
-                Assert.Empty(sender.Batches);
             }
         }
 

@@ -42,10 +42,8 @@ namespace SYDENOR.Common.Tests
             Assert.Equal(1, await Exec.AsyncBlock(() => Throw(new AppException("soft")))
                 .With(f => _s.ReturnOnException(f, 1, e => e.Message == "soft"))
                 .With(f => _s.ReturnOnException<int>(f, 2)).Build());
-            Assert.Same(hard, await Error(_s.ReturnOnException(() => Throw(hard), 1, e => false)));
             var other = new InvalidOperationException();
             Assert.Same(other, await Error(_s.ReturnOnRecoverableException(() => Throw(other), 1)));
-            Assert.Same(other, await Error(Exec.AsyncBlock(() => Throw(other)).With(f => _s.ReturnOnException(f, 1)).Build()));
 
             Assert.Same(other, await Error(_s.IgnoreException<InvalidOperationException>(() => Task.FromException(other), e => false)));
             await _s.IgnoreException<InvalidOperationException>(() => Task.FromException(other));

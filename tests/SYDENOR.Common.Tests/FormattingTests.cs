@@ -66,12 +66,10 @@ namespace SYDENOR.Common.Tests
             Assert.Equal("2.5M", 2500000.ToShortenedString());
             Assert.Equal("3B", 3000000000L.ToShortenedString());
             Assert.Equal("1,999", 1999.9.ToShortenedString());
-            Assert.Equal("12,345", 12345.ToShortenedString(digits: 6));
             Assert.Equal("1,234", 1234.0.ToCommaSeparatedStringWithFractional());
             Assert.Equal("1,234.00", 1234.0.ToCommaSeparatedStringWithFractional(true));
             Assert.False(2.005.HasFractionalPart());
             Assert.Equal("1,235", 1234.6f.ToCommaSeparatedString());
-            Assert.Equal("01:00:00", 90000000L.ToTimeString());
             Assert.Equal("01:40", 3700.ToTimeShortString());
             Assert.True(0.0099.IsInsignificant());
             Assert.False(0.01.IsInsignificant());

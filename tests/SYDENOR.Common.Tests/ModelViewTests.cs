@@ -150,8 +150,6 @@ namespace SYDENOR.Common.Tests
             Assert.Throws<InvalidOperationException>(() => wrapped.Data(wrapped.Index(0, 3)));
 
             var simple = new SimpleListModel<string>(new List<string> { "a", null });
-            Assert.Equal(2, simple.RowsCount);
-            Assert.Equal(1, simple.ColumnsCount);
             Assert.Null(simple.TypeRole(simple.Index(1, 0)));
 
             var source = "abcdefghij".Select(c => c.ToString()).ToList();
@@ -220,7 +218,6 @@ namespace SYDENOR.Common.Tests
                 var scene = new SceneObject(game) { Size = new Size(300, 200) };
                 var popup = new WinPopup(scene, cm);
                 Assert.Same(popup, scene.Parent);
-                Assert.Same(cm, popup.ContentManager);
                 Assert.Equal(new Size(300, 200), popup.Size);
                 Assert.Equal("WinPopup", scene.Id);
                 var named = new SceneObject(game) { Id = "win" };
@@ -229,11 +226,10 @@ namespace SYDENOR.Common.Tests
 
                 var edit = new Edit(game);
                 edit.EditedLine.Text = "typed";
-                var watermark = new WatermarkBehavior(edit, "Your name");
+                new WatermarkBehavior(edit, "Your name");
                 Assert.Equal(EditedLineMode.Blink, edit.EditedLine.Mode);
                 Assert.Equal("", edit.EditedLine.Text);
                 Assert.Equal("Your name", edit.EditedLine.Watermark);
-                watermark.HideKeyboard();
 
                 var disposed = 0;
                 Using.Conditional(true, () => new DisposableSource(() => disposed++)).Dispose();

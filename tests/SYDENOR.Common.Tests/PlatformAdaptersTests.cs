@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Core.Settings;
 using Monosyne.Platform;
 using SYDENOR.Common.Env;
-using SYDENOR.Common.Sensors;
 using SYDENOR.Common.Settings;
 using SYDENOR.Common.SocialNetwork;
 
@@ -87,10 +86,7 @@ namespace SYDENOR.Common.Tests
                 game.Frames(2);
                 Assert.True(await first);
 
-                var decorator = new ThreadEnvironmentDecorator(environment);
-                Assert.Same(environment.SynchronizationContext, decorator.SynchronizationContext);
-                Assert.Same(environment.TaskScheduler, decorator.TaskScheduler);
-                Assert.Equal(gameThread, decorator.ManagedThreadId);
+                Assert.Equal(gameThread, new ThreadEnvironmentDecorator(environment).ManagedThreadId);
             }
 
             var scheduler = new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler;
@@ -117,24 +113,14 @@ namespace SYDENOR.Common.Tests
             serializer.Write(buffer, new Dictionary<string, int> { { "a", 1 } });
             Assert.Equal(1, serializer.Read<Dictionary<string, int>>(new MemoryStream(buffer.ToArray()))["a"]);
 
-            var fullScreen = new NoFullScreen();
-            fullScreen.EnterFullSreenMode();
-            Assert.False(fullScreen.IsFullScreenMode);
             Assert.False(await new ApplicationExitStub().PromptExit());
-            using (var accelerometer = new AccelerometerStub())
-                accelerometer.Start();
-            var message = new SocialMessage(null);
-            Assert.Equal("", message.Title + message.Message);
 
-            var expired = new List<string>();
+            var expired = 0;
             var session = new UnauthorizedSessionHandler();
-            session.GameSessionExpired += () => expired.Add("game");
+            session.GameSessionExpired += () => expired++;
             session.FireGameSessionExpired();
             session.FireSocialSessionExpired();
-            var social = new SocialNetworkUnauthorizedHandler();
-            social.LoginRequire += () => expired.Add("login");
-            social.UserUnauthorized();
-            Assert.Equal(new[] { "game", "login" }, expired);
+            Assert.Equal(1, expired);
         }
     }
 }

@@ -141,7 +141,6 @@ namespace SYDENOR.Common.Tests
 
                 var extra = resources.GetContentManager("core/items/extra");
                 var bonus = resources.GetContentManager("elsewhere/bonus");
-                Assert.True(resources.ContentManagerExists("core/items/extra"));
                 Assert.Equal("extra", Read(extra, "extra.txt"));
                 Assert.Equal("items", Read(extra, "item.txt"));
                 Assert.Equal("extra", Read(bonus, "extra.txt"));

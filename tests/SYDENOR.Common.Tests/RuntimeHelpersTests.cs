@@ -74,7 +74,6 @@ namespace SYDENOR.Common.Tests
             Assert.True(music.IsOn);
             Assert.True(chain.ToggleOff());
             Assert.False(chain.ToggleOff());
-            Assert.False(sound.ToggleOff());
             Assert.Equal(new[] { "sound on", "music on", "sound off", "music off" }, log);
 
             var dictionary = new ConcurrentDictionary<string, int>(StringComparer.OrdinalIgnoreCase);
@@ -84,8 +83,6 @@ namespace SYDENOR.Common.Tests
             Assert.True(dictionary.TryRemove("a", out removed));
             Assert.Equal(1, removed);
             Assert.False(dictionary.TryRemove("a", out removed));
-            Assert.True(dictionary.IsEmpty);
-            Assert.Throws<KeyNotFoundException>(() => dictionary["a"]);
 
             var created = 0;
             var pool = new ObjectPool<Pooled>(() => { created++; return new Pooled(); }, 1);

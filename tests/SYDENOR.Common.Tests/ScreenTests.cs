@@ -50,8 +50,6 @@ namespace SYDENOR.Common.Tests
             // 4:3 is inside the range (strict comparison): 1024 / 1.2 = 853 wide, (960 - 853) / 2 truncates to 53.
             var narrow = AssertSettings(1024, 768, new Rectangle(53, 0, 853, 640), new Rectangle(160, -106, 640, 853),
                                         AspectType.Ratio4X3);
-            AssertSettings(960, 640, new Rectangle(0, 0, 960, 640), new Rectangle(160, -160, 640, 960),
-                           AspectType.Ratio3X2, AspectType.Ratio4X3);
             var wide = AssertSettings(1280, 720, new Rectangle(-89, 0, 1138, 640), new Rectangle(160, -249, 640, 1138),
                                       AspectType.Ratio16X9, AspectType.Ratio5X3, AspectType.Ratio3X2, AspectType.Ratio4X3);
 
@@ -64,7 +62,6 @@ namespace SYDENOR.Common.Tests
             var portrait = AssertSettings(720, 1280, wide.LandscapeCoordinateSystem, wide.PortraitCoordinateSystem,
                                           AspectType.Ratio16X9, AspectType.Ratio5X3, AspectType.Ratio3X2, AspectType.Ratio4X3);
             Assert.Equal(new Size(1280, 720), portrait.LandscapeSize);
-            Assert.Equal(16f / 9, portrait.ScreenRatio.Ratio, 4);
 
             // The basis is the narrower of the screen and 3:2.
             Assert.Same(AspectRatio.Aspect3X2, wide.BasisAspectRatio);

@@ -15,7 +15,7 @@ namespace SYDENOR.Common.Tests
     public class SocialNetworkTests
     {
         [Fact]
-        public void SocialNetworkJobRunsOverTheSignInStandIn()
+        public async Task SocialNetworkJobRunsOverTheSignInStandIn()
         {
             using (var assets = TestAssets.Default())
             {
@@ -28,7 +28,7 @@ namespace SYDENOR.Common.Tests
                     var network = new FacebookSocialNetwork(fb, game, new SocialNetworkUnauthorizedHandler(), events);
 
                     // A forced login re-asks only what was granted: nothing yet.
-                    Assert.Equal("u1", network.AuthenticateAsync(true).Result.Id);
+                    Assert.Equal("u1", (await network.AuthenticateAsync(true)).Id);
                     Assert.Empty(network.GrantedPermissions);
 
                     // The login dialog stays open until the user answers: paused game, touch off.
@@ -42,39 +42,39 @@ namespace SYDENOR.Common.Tests
                     Assert.False(platform.TouchPanel.IsEnabled);
                     Assert.Equal(0, pulses);
                     answer.SetResult(true);
-                    Assert.True(login.Wait(2000));
+                    await login.WaitAsync(TimeSpan.FromSeconds(2));
                     Assert.True(platform.TouchPanel.IsEnabled);
                     game.Frames(1);
                     Assert.Equal(1, pulses);
 
-                    var me = network.GetMe().Result;
+                    var me = await network.GetMe();
                     Assert.Equal(new[] { "email", "user_friends" }, network.GrantedPermissions.OrderBy(p => p));
-                    Assert.Equal(1, login.Result.GameFriendsCount);
+                    Assert.Equal(1, (await login).GameFriendsCount);
                     Assert.Equal(1, me.GameFriendsCount);
                     Assert.Equal(SocialNetwork.Gender.Female, me.Gender);
 
-                    Assert.Equal(new[] { "a" }, network.GetFriends(SocialNetworkFriend.Kind.InGame).Result.Select(f => f.Id));
-                    Assert.Equal(new[] { "b", "c" }, network.GetFriends(SocialNetworkFriend.Kind.All).Result.Select(f => f.Id));
-                    Assert.Equal(new[] { "c" }, network.GetInvitableFriends(new[] { "b" }).Result.Select(f => f.Id));
-                    Assert.Equal(2, network.InviteFriendsAsync(new SocialMessage("Join", "Spin with me"), new[] { "b", "c" }).Result);
+                    Assert.Equal(new[] { "a" }, (await network.GetFriends(SocialNetworkFriend.Kind.InGame)).Select(f => f.Id));
+                    Assert.Equal(new[] { "b", "c" }, (await network.GetFriends(SocialNetworkFriend.Kind.All)).Select(f => f.Id));
+                    Assert.Equal(new[] { "c" }, (await network.GetInvitableFriends(new[] { "b" })).Select(f => f.Id));
+                    Assert.Equal(2, await network.InviteFriendsAsync(new SocialMessage("Join", "Spin with me"), new[] { "b", "c" }));
 
                     var post = new PostToWallMessage { UserId = "u1", Title = "Big win" };
-                    network.PostToWall(post, false).Wait();
-                    network.PostToWall(post, true).Wait();
-                    Assert.True(network.PostToWallViaDialog(post).Result);
-                    Assert.True(network.PostOg("win", new Dictionary<string, string> { { "coins", "500" } }, "preview", false).Result);
+                    await network.PostToWall(post, false);
+                    await network.PostToWall(post, true);
+                    Assert.True(await network.PostToWallViaDialog(post));
+                    Assert.True(await network.PostOg("win", new Dictionary<string, string> { { "coins", "500" } }, "preview", false));
                     Assert.Equal(new[] { "wall:", "wall:u1", "wall:u1", "og:500" },
                         fb.Posts.Select(p => p["kind"] + ":" + (p["kind"] == "og" ? p["coins"] : p["userId"])));
 
-                    Assert.True(network.AcquirePermission("shop", SocialNetworkPermission.Email, SocialNetworkPermission.Friends).Result);
-                    Assert.False(network.AquirePermission("shop", SocialNetworkPermission.Sharing).Result);
-                    Assert.True(network.HasPermission(SocialNetworkPermission.Friends).Result);
-                    Assert.False(network.HasPermission(SocialNetworkPermission.Sharing).Result);
+                    Assert.True(await network.AcquirePermission("shop", SocialNetworkPermission.Email, SocialNetworkPermission.Friends));
+                    Assert.False(await network.AquirePermission("shop", SocialNetworkPermission.Sharing));
+                    Assert.True(await network.HasPermission(SocialNetworkPermission.Friends));
+                    Assert.False(await network.HasPermission(SocialNetworkPermission.Sharing));
                     Assert.Equal(new[] { "PERMISSION_REQUEST_SHOW:shop", "PERMISSION_REQUEST_DECLINE:shop" },
                         events.Events.Cast<FacebookInternalPermissionsFlowEvent>().Select(e => e.action + ":" + e.source));
 
-                    Assert.Equal("app://bonus", network.FetchDeferedDeepLinks().Result);
-                    network.LogoutAsync().Wait();
+                    Assert.Equal("app://bonus", await network.FetchDeferedDeepLinks());
+                    await network.LogoutAsync();
                     Assert.False(fb.IsLoggedIn);
                     network.Dispose();
                 }
@@ -82,7 +82,7 @@ namespace SYDENOR.Common.Tests
         }
 
         [Fact]
-        public void FailuresAreClassifiedRaiseTheLoginFlowAndAreLogged()
+        public async Task FailuresAreClassifiedRaiseTheLoginFlowAndAreLogged()
         {
             var fb = NewFacebook("email");
             var flaky = FlakyFacebook.Wrap(fb);
@@ -103,8 +103,8 @@ namespace SYDENOR.Common.Tests
             Assert.Equal(("FACEBOOK_ERROR", "NoAuth", "friends"), (error.event_type, error.error_code, error.source));
 
             // Permission calls answer false on a classified failure.
-            Assert.False(network.HasPermission(SocialNetworkPermission.Email).Result);
-            Assert.False(network.AcquirePermission("shop", SocialNetworkPermission.Email).Result);
+            Assert.False(await network.HasPermission(SocialNetworkPermission.Email));
+            Assert.False(await network.AcquirePermission("shop", SocialNetworkPermission.Email));
             Assert.Equal(3, loginRequired);
 
             var failures = new (Exception, SocialErrorType)[]
@@ -131,11 +131,11 @@ namespace SYDENOR.Common.Tests
         }
 
         [Fact]
-        public void ALostConnectionIsRetriedOnceThenSurfacesAsNoResponse()
+        public async Task ALostConnectionIsRetriedOnceThenSurfacesAsNoResponse()
         {
             var fb = NewFacebook("email");
             // A session is already open; no dialog opens on these paths, so no game is needed.
-            fb.Authenticate(new[] { "email" }, false).Wait();
+            await fb.Authenticate(new[] { "email" }, false);
             var flaky = FlakyFacebook.Wrap(fb);
             var events = new RecordingStreaming();
             var handler = new SocialNetworkUnauthorizedHandler();
@@ -144,10 +144,10 @@ namespace SYDENOR.Common.Tests
             var network = new FacebookSocialNetwork((IFacebook)flaky, null, handler, events);
             fb.Offline = true;
 
-            Assert.IsType<Core.NoResponseException>(Assert.Throws<AggregateException>(() => network.GetMe().Wait()).InnerException);
+            await Assert.ThrowsAsync<Core.NoResponseException>(() => network.GetMe());
             Assert.Equal(2, flaky.Calls);
             // Deep links get a single attempt.
-            Assert.IsType<Core.NoResponseException>(Assert.Throws<AggregateException>(() => network.FetchDeferedDeepLinks().Wait()).InnerException);
+            await Assert.ThrowsAsync<Core.NoResponseException>(() => network.FetchDeferedDeepLinks());
             Assert.Equal(3, flaky.Calls);
             Assert.Empty(events.Events);
             Assert.Equal(0, loginRequired);
@@ -156,7 +156,7 @@ namespace SYDENOR.Common.Tests
             fb.Offline = false;
             flaky.Calls = 0;
             flaky.Failures.Enqueue(new FacebookNoInternetException("blip"));
-            Assert.Equal("a", Assert.Single(network.GetFriends(SocialNetworkFriend.Kind.InGame).Result).Id);
+            Assert.Equal("a", Assert.Single(await network.GetFriends(SocialNetworkFriend.Kind.InGame)).Id);
             Assert.Equal(2, flaky.Calls);
         }
 

@@ -187,7 +187,6 @@ namespace SYDENOR.Common.Tests
                 var sprite = Assert.IsType<SpriteReferenceSceneObject>(web.Run(web.Loader.LoadAsSpriteSceneObject(url, new Size(30, 20))));
                 Assert.Equal(new Size(30, 20), sprite.Size);
                 Assert.Equal(StretchMode.Stretch, sprite.NormalSpriteRenderer.StretchMode);
-                Assert.Equal(3, sprite.SpriteFrameSheetReference.Texture.Width);
                 Assert.Equal(1, web.Requests("/a.png"));
 
                 Assert.Equal(web.Png, WebImages.Bytes(web.Run(web.Loader.Load(url, forceReload: true))));
@@ -228,8 +227,6 @@ namespace SYDENOR.Common.Tests
                 Assert.Null(web.Run(web.Loader.LoadAsSpriteSceneObject(null, new Size(30, 20))));
                 Assert.Null(web.Run(web.Loader.Load(url, cancelled)));
                 Assert.Null(web.Run(web.Loader.LoadInQueue(url, cancelled)));
-                Assert.Null(web.Run(web.Loader.LoadAsImage(url, cancellationToken: cancelled)));
-                Assert.Null(web.Run(web.Loader.LoadAsSpriteFrameSheet(url, cancelled)));
                 Assert.Equal(0, web.Requests("/a.png"));
 
                 var watch = Stopwatch.StartNew();

@@ -1,4 +1,5 @@
 // Replacement for Core's HTTP cache (Core cannot be had): one file per entry in a directory.
+using System;
 using System.IO;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -23,13 +24,7 @@ namespace Core.Cache
         {
             using (var md5 = MD5.Create())
             {
-                var bytes = md5.ComputeHash(Encoding.UTF8.GetBytes(absoluteUri));
-                var hex = new StringBuilder(bytes.Length * 2);
-                foreach (var b in bytes)
-                {
-                    hex.Append(b.ToString("x2"));
-                }
-                return hex.ToString();
+                return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(absoluteUri))).Replace("-", string.Empty).ToLowerInvariant();
             }
         }
 

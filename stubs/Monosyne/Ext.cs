@@ -10,8 +10,7 @@ namespace Monosyne.Ext
         /// <summary>The target, or null when it has been collected.</summary>
         public static T GetUnsafe<T>(this WeakReference<T> reference) where T : class
         {
-            T target;
-            return reference.TryGetTarget(out target) ? target : null;
+            return reference.TryGetTarget(out var target) ? target : null;
         }
 
         /// <summary>Milliseconds since 1970-01-01 UTC.</summary>
@@ -49,19 +48,8 @@ namespace Monosyne.Ext
         /// <summary>Subscribes now; on the first raise unsubscribes and completes.</summary>
         public static Task FromEvent(Action<Action> subscribe, Action<Action> unsubscribe)
         {
-            var completion = new TaskCompletionSource<bool>();
-            var raised = 0;
             Action handler = null;
-            handler = () =>
-            {
-                if (Interlocked.Exchange(ref raised, 1) == 0)
-                {
-                    unsubscribe(handler);
-                    completion.SetResult(true);
-                }
-            };
-            subscribe(handler);
-            return completion.Task;
+            return FromEvent<bool>(h => subscribe(handler = () => h(true)), h => unsubscribe(handler), CancellationToken.None);
         }
 
         public static Task<T> FromEvent<T>(Action<Action<T>> subscribe, Action<Action<T>> unsubscribe)

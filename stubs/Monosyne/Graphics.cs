@@ -131,13 +131,9 @@ namespace Monosyne.Graphics
         /// <summary>Raised when the device is (re)created; the stand-in's device never is.</summary>
         public event Action DeviceReady;
 
-        public T CreateState<T>(ProjectionDescription description)
+        public T CreateState<T>(ProjectionDescription description) where T : ProjectionState
         {
-            if (typeof(T) != typeof(ProjectionState))
-            {
-                throw new NotSupportedException("The stand-in creates only ProjectionState from a ProjectionDescription.");
-            }
-            return (T)(object)new ProjectionState(description);
+            return (T)new ProjectionState(description);
         }
 
         public void Clear(ClearPlane planes, Color color, float depth, int stencil)

@@ -8,20 +8,26 @@ using Monosyne.Src.Utils;
 namespace Monosyne.Threading
 {
     /// <summary>
-    /// The game thread's queue: MarshalAsync, the SynchronizationContext and the TaskScheduler all
-    /// queue here, and Game.Tick runs what was queued before the frame started.
+    /// The game thread's queue, which is also its SynchronizationContext: MarshalAsync, Post and the
+    /// TaskScheduler all queue here, and Game.Tick runs what was queued before the frame started.
     /// </summary>
-    internal sealed class GameThreadQueue : IThreadEnvironment
+    internal sealed class GameThreadQueue : SynchronizationContext, IThreadEnvironment
     {
-        private readonly Queue<Action> _queue = new Queue<Action>();
+        private readonly List<Action> _queue = new List<Action>();
 
         public GameThreadQueue()
         {
-            SynchronizationContext = new GameSynchronizationContext(this);
-            TaskScheduler = new GameTaskScheduler(this);
+            // The BCL's scheduler posts to the context that is current when it is made.
+            var previous = Current;
+            SetSynchronizationContext(this);
+            TaskScheduler = TaskScheduler.FromCurrentSynchronizationContext();
+            SetSynchronizationContext(previous);
         }
 
-        public SynchronizationContext SynchronizationContext { get; }
+        public SynchronizationContext SynchronizationContext
+        {
+            get { return this; }
+        }
 
         public TaskScheduler TaskScheduler { get; }
 
@@ -37,80 +43,26 @@ namespace Monosyne.Threading
         {
             lock (_queue)
             {
-                _queue.Enqueue(action);
+                _queue.Add(action);
             }
-        }
-
-        internal void RunPending()
-        {
-            int count;
-            lock (_queue)
-            {
-                count = _queue.Count;
-            }
-            for (var i = 0; i < count; i++)
-            {
-                Action action;
-                lock (_queue)
-                {
-                    action = _queue.Dequeue();
-                }
-                action();
-            }
-        }
-    }
-
-    internal sealed class GameSynchronizationContext : SynchronizationContext
-    {
-        private readonly GameThreadQueue _queue;
-
-        public GameSynchronizationContext(GameThreadQueue queue)
-        {
-            _queue = queue;
         }
 
         public override void Post(SendOrPostCallback d, object state)
         {
-            _queue.MarshalAsync(() => d(state));
-        }
-    }
-
-    internal sealed class GameTaskScheduler : TaskScheduler
-    {
-        private readonly GameThreadQueue _queue;
-        private readonly List<Task> _pending = new List<Task>();
-
-        public GameTaskScheduler(GameThreadQueue queue)
-        {
-            _queue = queue;
+            MarshalAsync(() => d(state));
         }
 
-        protected override void QueueTask(Task task)
+        internal void RunPending()
         {
-            lock (_pending)
+            Action[] pending;
+            lock (_queue)
             {
-                _pending.Add(task);
+                pending = _queue.ToArray();
+                _queue.Clear();
             }
-            _queue.MarshalAsync(() =>
+            foreach (var action in pending)
             {
-                lock (_pending)
-                {
-                    _pending.Remove(task);
-                }
-                TryExecuteTask(task);
-            });
-        }
-
-        protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
-        {
-            return !taskWasPreviouslyQueued && _queue.IsCurrent && TryExecuteTask(task);
-        }
-
-        protected override IEnumerable<Task> GetScheduledTasks()
-        {
-            lock (_pending)
-            {
-                return _pending.ToArray();
+                action();
             }
         }
     }

@@ -6,7 +6,7 @@ using XLog.Mixins;
 
 namespace XLog.Level
 {
-    public enum LogLevel
+    internal enum LogLevel
     {
         Trace,
         Debug,
@@ -20,7 +20,7 @@ namespace XLog.Level
 namespace XLog.Mixins
 {
     /// <summary>Builds the text of one log line: level, tag, category when given, message, exception.</summary>
-    public static class LogLineFormat
+    internal static class LogLineFormat
     {
         public static string Compose(LogLevel level, string tag, long? category, string message, Exception ex)
         {
@@ -47,13 +47,12 @@ namespace XLog
         /// <summary>One logger per tag; the stand-in has nothing to configure.</summary>
         public Logger GetLogger(string tag, LogConfig config = null)
         {
+            tag = tag ?? string.Empty;
             lock (_loggers)
             {
-                Logger logger;
-                if (!_loggers.TryGetValue(tag ?? string.Empty, out logger))
+                if (!_loggers.TryGetValue(tag, out var logger))
                 {
-                    logger = new Logger(tag);
-                    _loggers[tag ?? string.Empty] = logger;
+                    _loggers[tag] = logger = new Logger(tag);
                 }
                 return logger;
             }

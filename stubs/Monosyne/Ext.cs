@@ -49,7 +49,7 @@ namespace Monosyne.Ext
         public static Task FromEvent(Action<Action> subscribe, Action<Action> unsubscribe)
         {
             Action handler = null;
-            return FromEvent<bool>(h => subscribe(handler = () => h(true)), h => unsubscribe(handler), CancellationToken.None);
+            return FromEvent<bool>(h => subscribe(handler = () => h(true)), h => unsubscribe(handler));
         }
 
         public static Task<T> FromEvent<T>(Action<Action<T>> subscribe, Action<Action<T>> unsubscribe)

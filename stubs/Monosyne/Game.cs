@@ -66,10 +66,6 @@ namespace Monosyne
         public static Task Wait(TimeSpan time, IFramePulse pulser, CancellationToken cancellationToken)
         {
             pulser = pulser ?? _defaultPulser ?? throw new ArgumentNullException(nameof(pulser));
-            if (cancellationToken.IsCancellationRequested)
-            {
-                return Task.FromCanceled(cancellationToken);
-            }
             if (time <= TimeSpan.Zero)
             {
                 return Task.CompletedTask;

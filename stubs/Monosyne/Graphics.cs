@@ -88,11 +88,6 @@ namespace Monosyne.Graphics
             return new ViewPort(x + (width - fitWidth) / 2, y + (height - fitHeight) / 2, fitWidth, fitHeight);
         }
 
-        internal static ViewPort Whole(int width, int height)
-        {
-            return new ViewPort(0, 0, width, height);
-        }
-
         /// <summary>Maps a screen point inside this viewport onto the projection.</summary>
         internal Vector2D ToProjection(Vector2D screenPoint, RectangleF projection)
         {
@@ -148,7 +143,7 @@ namespace Monosyne.Graphics
         internal RenderSupport(int width, int height)
         {
             DefaultProjectionState = new ProjectionState(ProjectionDescription.TwoDimensional(new RectangleF(0, 0, width, height)));
-            DefaultRasterizerContext = new RasterizerContext(ViewPort.Whole(width, height));
+            DefaultRasterizerContext = new RasterizerContext(ViewPort.CreateViewPort(0, 0, width, height, default(RectangleF), AspectMode.Auto));
         }
 
         public BatchStateManager BatchStateManager { get; } = new BatchStateManager();

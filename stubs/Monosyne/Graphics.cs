@@ -88,11 +88,6 @@ namespace Monosyne.Graphics
             return new ViewPort(x + (width - fitWidth) / 2, y + (height - fitHeight) / 2, fitWidth, fitHeight);
         }
 
-        internal static ViewPort Whole(int width, int height)
-        {
-            return new ViewPort(0, 0, width, height);
-        }
-
         /// <summary>Maps a screen point inside this viewport onto the projection.</summary>
         internal Vector2D ToProjection(Vector2D screenPoint, RectangleF projection)
         {
@@ -131,13 +126,9 @@ namespace Monosyne.Graphics
         /// <summary>Raised when the device is (re)created; the stand-in's device never is.</summary>
         public event Action DeviceReady;
 
-        public T CreateState<T>(ProjectionDescription description)
+        public T CreateState<T>(ProjectionDescription description) where T : ProjectionState
         {
-            if (typeof(T) != typeof(ProjectionState))
-            {
-                throw new NotSupportedException("The stand-in creates only ProjectionState from a ProjectionDescription.");
-            }
-            return (T)(object)new ProjectionState(description);
+            return (T)new ProjectionState(description);
         }
 
         public void Clear(ClearPlane planes, Color color, float depth, int stencil)
@@ -152,7 +143,7 @@ namespace Monosyne.Graphics
         internal RenderSupport(int width, int height)
         {
             DefaultProjectionState = new ProjectionState(ProjectionDescription.TwoDimensional(new RectangleF(0, 0, width, height)));
-            DefaultRasterizerContext = new RasterizerContext(ViewPort.Whole(width, height));
+            DefaultRasterizerContext = new RasterizerContext(ViewPort.CreateViewPort(0, 0, width, height, default(RectangleF), AspectMode.Auto));
         }
 
         public BatchStateManager BatchStateManager { get; } = new BatchStateManager();

@@ -118,31 +118,26 @@ namespace SYDENOR.Common.Network
             }, cancellationToken);
         }
 
-        public Task<SpriteRendererSceneObject> LoadAsSpriteSceneObject(string url, Monosyne.Size size,
+        public async Task<SpriteRendererSceneObject> LoadAsSpriteSceneObject(string url, Monosyne.Size size,
             CancellationToken cancellationToken = default(CancellationToken),
             bool forceReload = false)
         {
-            // This queued task awaits LoadAsSpriteFrameSheet, which queues a second task on the
-            // same queue, so one call takes two queue entries while it runs.
-            return _queuer.PerformInQueue<SpriteRendererSceneObject>(async () =>
+            var spriteFrameSheet = await LoadAsSpriteFrameSheet(url, cancellationToken, forceReload).ConfigureAwait(false);
+
+            if (spriteFrameSheet == null || cancellationToken.IsCancellationRequested)
+                return null;
+
+            var sprite = new SpriteReferenceSceneObject(_game)
             {
-                var spriteFrameSheet = await LoadAsSpriteFrameSheet(url, cancellationToken, forceReload).ConfigureAwait(false);
+                SpriteFrameSheetReference = spriteFrameSheet,
+                NormalSpriteRenderer = {StretchMode = StretchMode.Stretch},
+                Size = size
+            };
 
-                if (spriteFrameSheet == null || cancellationToken.IsCancellationRequested)
-                    return null;
-
-                var sprite = new SpriteReferenceSceneObject(_game)
-                {
-                    SpriteFrameSheetReference = spriteFrameSheet,
-                    NormalSpriteRenderer = {StretchMode = StretchMode.Stretch},
-                    Size = size
-                };
-
-                // Initialize is called after Size and the sheet reference are set by the
-                // initializer above.
-                sprite.Initialize();
-                return sprite;
-            }, cancellationToken);
+            // Initialize is called after Size and the sheet reference are set by the
+            // initializer above.
+            sprite.Initialize();
+            return sprite;
         }
 
         private static readonly Logger Log = LogManager.Default.GetLogger("WebImage");

@@ -170,12 +170,10 @@ namespace SYDENOR.Common.Utils
             }
             else if (value >= Math.Pow(10, digits))
             {
-                // Only reached below a million when digits is at most 6, so the value here is
-                // under 1000K.
                 convertedValue = value * 0.001;
 
-                // Exceptional case when a value close to a million becomes "1M"
-                if (convertedValue + 1 > 1000)
+                // Exceptional case when a value under but close to a million becomes "1M"
+                if (convertedValue + 1 > 1000 && convertedValue < 1000)
                 {
                     convertedValue = 1;
                     suffix = "M";

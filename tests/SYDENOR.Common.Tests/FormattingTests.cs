@@ -65,6 +65,8 @@ namespace SYDENOR.Common.Tests
             Assert.Equal("1M", 999999.ToShortenedString());
             Assert.Equal("2.5M", 2500000.ToShortenedString());
             Assert.Equal("3B", 3000000000L.ToShortenedString());
+            Assert.Equal("12,345.6K", 12345678L.ToShortenedString(7));
+            Assert.Equal("5,000,000", 5000000L.ToShortenedString(7));
             Assert.Equal("1,999", 1999.9.ToShortenedString());
             Assert.Equal("1,234", 1234.0.ToCommaSeparatedStringWithFractional());
             Assert.Equal("1,234.00", 1234.0.ToCommaSeparatedStringWithFractional(true));

@@ -108,6 +108,11 @@ namespace SYDENOR.Common.Tests
                 Assert.Equal(1, Done(firstTask).Value);
                 Assert.Same(second, stack.Last());
 
+                var giveUp = new CancellationTokenSource();
+                var givenUpLock = stage.Start(() => stage.Context.Lock(giveUp.Token));
+                giveUp.Cancel();
+                stage.Frames(1);
+                Assert.True(givenUpLock.IsCanceled);
                 var lockTask = stage.Start(() => stage.Context.Lock());
                 Assert.False(lockTask.IsCompleted);
                 second.DoClose(2);
@@ -176,12 +181,13 @@ namespace SYDENOR.Common.Tests
                 stage.Frames(3);
                 Assert.Equal(6, Done(skippedTask).Value);
 
-                var child = stage.Context.CreateChild();
+                var childLifetime = new CancellationTokenSource();
+                var child = stage.Context.CreateChild(childLifetime.Token);
                 var inParent = stage.Popup();
                 var inChild = stage.Popup();
                 var parentTask = stage.Modal(inParent);
                 var childTask = stage.Modal(inChild, child);
-                child.Dispose();
+                childLifetime.Cancel();
                 stage.Frames(3);
                 Assert.False(Done(childTask).HasValue);
                 Assert.Same(inParent, stack.Last());

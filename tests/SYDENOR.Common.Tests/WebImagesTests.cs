@@ -195,6 +195,28 @@ namespace SYDENOR.Common.Tests
         }
 
         [Fact]
+        public void ManySpriteLoadsAtOnceAllCompleteAndLeaveTheLoaderFree()
+        {
+            using (var web = new WebImages())
+            {
+                var loads = new Task<SpriteRendererSceneObject>[10];
+                web.Game.Platform.GameThreadEnvironment.MarshalAsync(() =>
+                {
+                    for (var k = 0; k < loads.Length; k++)
+                        loads[k] = web.Loader.LoadAsSpriteSceneObject(web.Url + "a.png?avatar=" + k, new Size(20, 15));
+                });
+                web.Game.Tick(16f);
+                foreach (var load in loads)
+                {
+                    var sprite = Assert.IsType<SpriteReferenceSceneObject>(web.Run(load));
+                    Assert.Equal(new Size(20, 15), sprite.Size);
+                    Assert.Equal(3, sprite.SpriteFrameSheetReference.Texture.Width);
+                }
+                Assert.NotNull(web.Run(web.Loader.LoadInQueue(web.Url + "a.png?avatar=0")));
+            }
+        }
+
+        [Fact]
         public void ConcurrentLoadsOfOneUrlShareOneDownload()
         {
             using (var web = new WebImages())

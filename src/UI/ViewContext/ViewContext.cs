@@ -216,8 +216,8 @@ namespace SYDENOR.Common.UI.ViewContext
                 throw new ObjectDisposedException("ViewContext");
             }
 
-            // The wait itself ignores cancellation, so Lock returns only once the slot is free.
-            await _semaphore.WaitAsync(CancellationToken.None);
+            // Cancelling the token gives up the wait without taking the slot.
+            await _semaphore.WaitAsync(cancellationToken);
             // The locked context frees this context's slot when disposed.
             return new ViewContext(_view, _navigationStack, string.Format(LockedTagFormat, Tag, ++_counter), () => _semaphore.Release());
         }
@@ -229,7 +229,10 @@ namespace SYDENOR.Common.UI.ViewContext
                 throw new ObjectDisposedException("ViewContext");
             }
 
-            return new ViewContext(_view, _navigationStack, string.Format(ChildTagFormat, Tag, ++_counter));
+            var child = new ViewContext(_view, _navigationStack, string.Format(ChildTagFormat, Tag, ++_counter));
+            // Cancelling the token disposes the child, which ends its popups.
+            cancellationToken.Register(() => ((IDisposable)child).Dispose());
+            return child;
         }
 
         readonly string LockedTagFormat = "{0}:{1}:Locked";

@@ -35,10 +35,13 @@ namespace SYDENOR.Common.EventStreaming
                     // absent) gives 1000*100*100*100 = 1000000000.
                     model.Percent = logConfig.base_percent * GetEventPercent(e);
                     InitFields(model, logConfig.base_info);
-                    // An event lacking event_group or event_sub_group throws KeyNotFoundException
-                    // here.
-                    GetGroupInfo(model, groups, e["event_group"]);
-                    GetGroupInfo(model, subGroups, e["event_sub_group"]);
+                    // An event lacking event_group or event_sub_group is handled as a missing
+                    // group.
+                    string group, subGroup;
+                    e.TryGetValue("event_group", out group);
+                    e.TryGetValue("event_sub_group", out subGroup);
+                    GetGroupInfo(model, groups, group);
+                    GetGroupInfo(model, subGroups, subGroup);
                     // Event fields are applied last, so they override base and group fields with
                     // the same key.
                     InitFields(model, e);
@@ -56,7 +59,7 @@ namespace SYDENOR.Common.EventStreaming
         {
             string group = key;
             Dictionary<string, string> groupDescription;
-            if (groups.TryGetValue(group, out groupDescription))
+            if (group != null && groups.TryGetValue(group, out groupDescription))
             {
                 // Copied so removing the structural keys and "percent" does not alter the shared
                 // group entry.

@@ -73,8 +73,11 @@ namespace SYDENOR.Common.Resources
 
 			lock (_mapExt) 
 			{
-				// Indexer assignment replaces an existing external entry with the same id without
-				// disposing the old manager and resets its count to zero.
+				// An existing external entry with the same id is disposed and replaced, and its
+				// count starts again at zero.
+				Counter<IHierarchicContentManager> old;
+				if (_mapExt.TryGetValue(id, out old))
+					old.Resource.Dispose();
 				_mapExt[id] = new Counter<IHierarchicContentManager>(contentManager);
 			}
         }
@@ -319,10 +322,12 @@ namespace SYDENOR.Common.Resources
             Counter<IHierarchicContentManager> cm;
             if (!_map.TryGetValue(path, out cm))
             {
-                // this is not ThreadSafe: _mapExt could cause some other issues elsewhere!
-                if (_mapExt == null || !_mapExt.TryGetValue(path, out cm))
+                lock (_mapExt)
                 {
-                    throw new ResourceException(String.Format("Couldn't find folder: '{0}'", path));
+                    if (!_mapExt.TryGetValue(path, out cm))
+                    {
+                        throw new ResourceException(String.Format("Couldn't find folder: '{0}'", path));
+                    }
                 }
             }
             return cm.Resource;

@@ -147,9 +147,8 @@ namespace SYDENOR.Common.Utils
         }
 
         /// <summary>
-        /// Returns the dictionary's live key collection, not a snapshot. Enumerating it later
-        /// happens outside the lock and can fail if another thread modifies the dictionary. Use
-        /// ToArray for a stable copy.
+        /// Returns a copy of the keys taken under the lock, so enumerating it is safe while
+        /// another thread modifies the dictionary.
         /// </summary>
         public ICollection<TKey> Keys
         {
@@ -159,7 +158,7 @@ namespace SYDENOR.Common.Utils
 
                 lock (lockObject)
                 {
-                    copy = dictionary.Keys;
+                    copy = dictionary.Keys.ToArray();
                 }
 
                 return copy;
@@ -167,7 +166,7 @@ namespace SYDENOR.Common.Utils
         }
 
         /// <summary>
-        /// Live view as with Keys; only the retrieval happens under the lock.
+        /// A copy taken under the lock, as with Keys.
         /// </summary>
         public ICollection<TValue> Values
         {
@@ -177,7 +176,7 @@ namespace SYDENOR.Common.Utils
 
                 lock (lockObject)
                 {
-                    copy = dictionary.Values;
+                    copy = dictionary.Values.ToArray();
                 }
 
                 return copy;
@@ -323,12 +322,11 @@ namespace SYDENOR.Common.Utils
             {
                 var value = memberInfo.GetValue(request);
 
-                // Enums are written as their integer value. This is checked before the null test
-                // because an enum field is never null. The int cast assumes an int-backed enum,
-                // and unboxing other underlying types throws.
+                // Enums are written as their integer value, whatever their underlying type. This is
+                // checked before the null test because an enum field is never null.
                 if (memberInfo.FieldType.GetTypeInfo().IsEnum)
                 {
-                    result[memberInfo.Name] = ((int)value).ToString();
+                    result[memberInfo.Name] = ((Enum)value).ToString("D");
                     continue;
                 }
 
@@ -477,10 +475,7 @@ namespace SYDENOR.Common.Utils
                         // from each other in the output.
                         object printValue = (propType == typeof(string)) && value == null ? " (string)null" : value;
 
-                        // The == here compares object references. It matches the interned empty
-                        // literal, but an empty string built at runtime may fall through and print
-                        // as blank.
-                        if ((propType == typeof(string)) && value != null && value == string.Empty)
+                        if ((propType == typeof(string)) && value != null && (string)value == string.Empty)
                         {
                             printValue = "\"\"";
                         }
@@ -506,12 +501,12 @@ namespace SYDENOR.Common.Utils
             bool isFirst = true;
             foreach (var item in array)
             {
-                TypeInfo ti = item.GetType().GetTypeInfo();
-                var isClass = ti.IsClass;
+                TypeInfo ti = item == null ? null : item.GetType().GetTypeInfo();
+                var isClass = ti != null && ti.IsClass;
 
                 // KeyValuePair is a struct but is expanded like an object, so dictionary entries
                 // show their Key and Value.
-                if (ti.IsGenericType && typeof(KeyValuePair<,>) == ti.GetGenericTypeDefinition())
+                if (ti != null && ti.IsGenericType && typeof(KeyValuePair<,>) == ti.GetGenericTypeDefinition())
                 {
                     isClass = true;
                 }
@@ -531,8 +526,7 @@ namespace SYDENOR.Common.Utils
                     {
                         internalArraySerialized.Append(Environment.NewLine + CreateTabs(recursionLevel + 2));
                     }
-                    // A null element throws here on GetType, and the converter then fails as a
-                    // whole.
+                    // A null element is written as an empty item.
                     internalArraySerialized.Append(item + ", ");
                 }
 

@@ -115,6 +115,14 @@ namespace SYDENOR.Common.Tests
                 service.SendEvent(Facebook());
                 Assert.Equal(new[] { "FACEBOOK_ERROR", "FACEBOOK_ERROR" }, EventTypes(sender));
             }
+
+            // An event without a sub-group, or without any group, counts each missing one as 100.
+            var percents = new EventStreamingConfigParser().Parse("""
+                { "base_percent": 1, "base_info": {}, "events": [ { "entry_type": "group", "event_group": "errors", "percent": "50" },
+                  { "event_type": "SPIN", "event_group": "errors" }, { "event_type": "BONUS" } ] }
+                """).All.ToDictionary(e => e.EventType, e => e.Percent);
+            Assert.Equal(500000, percents["SPIN"]);
+            Assert.Equal(1000000, percents["BONUS"]);
         }
 
         [Fact]

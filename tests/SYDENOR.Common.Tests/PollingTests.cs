@@ -66,6 +66,10 @@ namespace SYDENOR.Common.Tests
                 game.Frames(1);
                 Assert.Equal(2, calls);
                 Assert.Equal("fresh", task.GetData().Result);
+
+                // A value-type task asked before any poll makes the request instead of giving the default.
+                var count = service.CreatePollingTask(Interval, ct => Task.FromResult(42));
+                Assert.Equal(42, count.GetData().Result);
             });
         }
 

@@ -83,6 +83,13 @@ namespace SYDENOR.Common.Tests
             Assert.True(dictionary.TryRemove("a", out removed));
             Assert.Equal(1, removed);
             Assert.False(dictionary.TryRemove("a", out removed));
+            // Keys and Values are copies, so changing the dictionary while walking them is safe.
+            dictionary.TryAdd("b", 2);
+            foreach (var key in dictionary.Keys)
+                dictionary.TryAdd(key + "2", 3);
+            foreach (var value in dictionary.Values)
+                dictionary.TryRemove("b", out removed);
+            Assert.Equal(new[] { "b2" }, dictionary.Keys);
 
             var created = 0;
             var pool = new ObjectPool<Pooled>(() => { created++; return new Pooled(); }, 1);

@@ -109,6 +109,7 @@ namespace SYDENOR.Common.UI.Controls {
 			try {
 				await Semaphore.WaitAsync(cancellation.Token);
 			} catch(OperationCanceledException) {
+				stream.DisposeIfNotNull();
 				return;
 			}
 			SpriteFrameSheet frameSheet = null;
@@ -119,9 +120,12 @@ namespace SYDENOR.Common.UI.Controls {
 				_game.Platform.GraphicsDevice.DeviceReady -= OnGraphicsDeviceReady;
 
 				// A cancelled result is disposed instead of shown, so a slower old download cannot
-				// overwrite a newer image.
+				// overwrite a newer image. A kept stream that a new one replaces is disposed.
 				if(!cancellation.IsCancellationRequested) {
 					if(stream != null) {
+						if(_stream != stream) {
+							_stream.DisposeIfNotNull();
+						}
 						_stream = stream;
 						_game.Platform.GraphicsDevice.DeviceReady += OnGraphicsDeviceReady;
 					}
@@ -130,6 +134,7 @@ namespace SYDENOR.Common.UI.Controls {
 					Loaded(frameSheet != null);
 				} else {
 					frameSheet.DisposeIfNotNull();
+					stream.DisposeIfNotNull();
 				}
 				Semaphore.Release();
 			});

@@ -95,7 +95,8 @@ namespace SYDENOR.Common.UI.ViewContext
         {
             Log.Info(LogCategory.UiEngine, "ShowModal - " + popup.GetType().Name);
             // The popup ends when either this context is disposed or the caller cancels.
-            var token = CancellationTokenSource.CreateLinkedTokenSource(_disposeCts.Token, cancellationToken).Token;
+            var linked = CancellationTokenSource.CreateLinkedTokenSource(_disposeCts.Token, cancellationToken);
+            var token = linked.Token;
             var acquired = false;
 
             try
@@ -119,15 +120,18 @@ namespace SYDENOR.Common.UI.ViewContext
                 {
                     _semaphore.Release();
                 }
+                linked.Dispose();
             }
         }
 
         public Task<OperationResult<T>> Show<T>(Popup<T> popup, CancellationToken cancellationToken, IShowingBehavior showingBehavior = null)
         {
             Log.Info(LogCategory.UiEngine, "Show - " + popup.GetType().Name);
-            var token = CancellationTokenSource.CreateLinkedTokenSource(_disposeCts.Token, cancellationToken).Token;
+            var linked = CancellationTokenSource.CreateLinkedTokenSource(_disposeCts.Token, cancellationToken);
+            var task = ShowInternal(popup, linked.Token, showingBehavior);
+            task.ContinueWith(t => linked.Dispose(), TaskContinuationOptions.ExecuteSynchronously);
 
-            return ShowInternal(popup, token, showingBehavior);
+            return task;
         }
 
         private async Task<OperationResult<T>> ShowInternal<T>(Popup<T> popup, CancellationToken cancellationToken, IShowingBehavior showingBehavior)

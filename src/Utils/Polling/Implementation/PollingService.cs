@@ -36,7 +36,7 @@ namespace SYDENOR.Common.Utils.Polling.Implementation
 
         private void OnUpdate(float frameTime)
         {
-            foreach (var task in _tasksList)
+            foreach (var task in _tasksList.ToArray())
             {
                 // frameTime is taken as milliseconds; a new task starts at zero Elapsed and polls
                 // on its first frame.
@@ -75,12 +75,12 @@ namespace SYDENOR.Common.Utils.Polling.Implementation
         }
 
         /// <summary>
-        /// Once data exists, it is returned without a new request; otherwise callers share the
+        /// Once a request has given data, it is returned without a new request; otherwise callers share the
         /// running request or start one.
         /// </summary>
         public Task<T> GetData(CancellationToken cancellationToken)
         {
-            return _data != null ? 
+            return LastUpdateTime != default(DateTime) ? 
                 Task.FromResult(_data) : 
                 (_currentTask ?? PollImpl(cancellationToken));
         }

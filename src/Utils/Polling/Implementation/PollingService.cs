@@ -75,8 +75,8 @@ namespace SYDENOR.Common.Utils.Polling.Implementation
         }
 
         /// <summary>
-        /// Once a request has given data, it is returned without a new request; otherwise callers share the
-        /// running request or start one.
+        /// Once a request has given data, it is returned without a new request; otherwise callers
+        /// share the running request or start one.
         /// </summary>
         public Task<T> GetData(CancellationToken cancellationToken)
         {

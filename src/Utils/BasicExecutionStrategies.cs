@@ -22,7 +22,7 @@ namespace SYDENOR.Common.Utils
             {
                 return await funcOfTask();
             }
-            catch (AppException ex)
+            catch (AppException)
             {
                 return value;
             }
@@ -66,7 +66,7 @@ namespace SYDENOR.Common.Utils
             {
                 await funcOfTask();
             }
-            catch (AppException ex)
+            catch (AppException)
             {
                 action();
             }

@@ -255,14 +255,14 @@ namespace SYDENOR.Common.Utils
 
         public bool TryGetValue(TKey key, out TValue value)
         {
-            bool getItem;
+            bool found;
 
             lock (lockObject)
             {
-                getItem = dictionary.TryGetValue(key, out value);
+                found = dictionary.TryGetValue(key, out value);
             }
 
-            return getItem;
+            return found;
         }
 
         /// <summary>
@@ -271,18 +271,18 @@ namespace SYDENOR.Common.Utils
         /// </summary>
         public bool TryRemove(TKey key, out TValue value)
         {
-            bool getItem;
+            bool found;
 
             lock (lockObject)
             {
-                getItem = dictionary.TryGetValue(key, out value);
-                if (getItem)
+                found = dictionary.TryGetValue(key, out value);
+                if (found)
                 {
                     dictionary.Remove(key);
                 }
             }
 
-            return getItem;
+            return found;
         }
     }
 
@@ -444,7 +444,7 @@ namespace SYDENOR.Common.Utils
                         // The level is raised around the nested call and restored afterwards,
                         // because recursionLevel is passed by ref and shared across siblings.
                         recursionLevel++;
-                        string elementSerialized = value == null ? string.Format(" ({0})null", propType.Name) : this.SerializeSelf(value, ref recursionLevel);
+                        string elementSerialized = value == null ? string.Format(" ({0})null", propType.Name) : SerializeSelf(value, ref recursionLevel);
                         string addedRow = (value == null ? string.Empty : Environment.NewLine);
                         serialized.Append(string.Format("{0}{1}{2}:{3}{4},", Environment.NewLine, CreateTabs(recursionLevel), memberInfo.Name, addedRow, elementSerialized));
                         recursionLevel--;

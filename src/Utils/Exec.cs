@@ -54,11 +54,10 @@ namespace SYDENOR.Common.Utils
 
             foreach (var func in _funcs)
             {
-                // Copies are taken so each lambda captures this iteration's step and inner
-                // delegate, not the variable reassigned on the next pass.
-                var stepCopy = func;
-                var tempCopy = action;
-                action = () => stepCopy(tempCopy);
+                // A copy is taken so each lambda captures this pass's inner delegate, not the
+                // variable reassigned on the next pass.
+                var inner = action;
+                action = () => func(inner);
             }
 
             return action();
@@ -83,9 +82,8 @@ namespace SYDENOR.Common.Utils
 
             foreach (var func in _funcs)
             {
-                var stepCopy = func;
-                var tempCopy = action;
-                action = () => stepCopy(tempCopy);
+                var inner = action;
+                action = () => func(inner);
             }
 
             return action();

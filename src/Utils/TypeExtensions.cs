@@ -13,22 +13,22 @@ namespace SYDENOR.Common.Utils
         /// <summary>
         /// The tolerance is exclusive: with the default, 0.0099 is insignificant and 0.01 is not.
         /// </summary>
-        public static bool IsInsignificant(this double value, double tolerance = 0.01)
+        public static bool IsInsignificant(this double value, double tolerance = Constants.Tolerance)
         {
             return Math.Abs(value) < tolerance;
         }
 
-        public static bool IsInsignificant(this float value, float tolerance = 0.01f)
+        public static bool IsInsignificant(this float value, float tolerance = Constants.ToleranceF)
         {
             return Math.Abs(value) < tolerance;
         }
 
-        public static bool IsSignificantAndMore(this double value, double than = 0, double tolerance = 0.01)
+        public static bool IsSignificantAndMore(this double value, double than = 0, double tolerance = Constants.Tolerance)
         {
             return !IsInsignificant(value, tolerance) && value > than;
         }
 
-        public static bool IsSignificantAndLess(this double value, double than = 0, double tolerance = 0.01)
+        public static bool IsSignificantAndLess(this double value, double than = 0, double tolerance = Constants.Tolerance)
         {
             return !IsInsignificant(value, tolerance) && value < than;
         }
@@ -38,12 +38,12 @@ namespace SYDENOR.Common.Utils
             return s1.Equals(s2, StringComparison.OrdinalIgnoreCase);
         }
 
-        public static System.Reflection.MethodInfo GetRuntimeMethodExt(this Type type, string name, params Type[] types)
+        public static MethodInfo GetRuntimeMethodExt(this Type type, string name, params Type[] types)
         {
             // Finds the first method with this name whose parameter types match in count and
             // order; a generic definition such as List<> in types matches any constructed form
             // like List<int>.
-            return (from m in type.GetRuntimeMethods() where m.Name.Equals(name) select new { m, parameterTypes = m.GetParameters().Select(p => p.ParameterType).ToArray() } into a where a.parameterTypes.Length == types.Length select new { hs = a, pairs = a.parameterTypes.Zip(types, (b, e) => new { b, e }) } into a where a.pairs.All(x => x.b == x.e || (x.b.GetTypeInfo().IsGenericType && x.e.GetTypeInfo().IsGenericTypeDefinition && x.b.GetGenericTypeDefinition() == x.e)) select a.hs.m).FirstOrDefault();
+            return (from m in type.GetRuntimeMethods() where m.Name.Equals(name) select new { m, parameterTypes = m.GetParameters().Select(p => p.ParameterType).ToArray() } into candidate where candidate.parameterTypes.Length == types.Length select new { candidate, pairs = candidate.parameterTypes.Zip(types, (actual, expected) => new { actual, expected }) } into matched where matched.pairs.All(pair => pair.actual == pair.expected || (pair.actual.GetTypeInfo().IsGenericType && pair.expected.GetTypeInfo().IsGenericTypeDefinition && pair.actual.GetGenericTypeDefinition() == pair.expected)) select matched.candidate.m).FirstOrDefault();
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace SYDENOR.Common.Utils
         public static bool HasFractionalPart(this double value)
         {
             // Fractions of 0.01 or less count as whole, so 2.005 has no fractional part here.
-            return Math.Abs(value - Math.Floor(value)) > 0.01;
+            return Math.Abs(value - Math.Floor(value)) > Constants.Tolerance;
         }
 
         public static string ToCommaSeparatedStringWithFractional(this double value, bool enforceFractional = false)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -99,24 +100,24 @@ namespace SYDENOR.Common.Utils.TasksGraph
 
             if (ResultParents != null)
             {
-                var dependenciesTasksArray = (ResultParents.Select(async kvp =>
+                var dependenciesTasksArray = ResultParents.Select(async dependency =>
                 {
                     object result;
-                    if (kvp.HandleResult == null)
+                    if (dependency.HandleResult == null)
                     {
-                        await kvp.Node.Task;
-                        result = kvp.Node.Result;
+                        await dependency.Node.Task;
+                        result = dependency.Node.Result;
                     }
                     else
                     {
                         // HandleResult receives the parent task unawaited and decides how its
                         // outcome becomes the argument.
-                        result = await kvp.HandleResult(kvp.Node.Task);
+                        result = await dependency.HandleResult(dependency.Node.Task);
                     }
 
                     CancellationToken.ThrowIfCancellationRequested();
                     return result;
-                })).ToArray();
+                }).ToArray();
 
                 // Waiting for all dependencies before starting task.
                 arguments = await Task.WhenAll(dependenciesTasksArray);
@@ -155,13 +156,13 @@ namespace SYDENOR.Common.Utils.TasksGraph
         /// Every named parent must already be in parentNodes; a missing key throws
         /// KeyNotFoundException.
         /// </summary>
-        public void BuildDependencies(System.Collections.Generic.IReadOnlyDictionary<string, TaskNode> parentNodes)
+        public void BuildDependencies(IReadOnlyDictionary<string, TaskNode> parentNodes)
         {
             ResultParents = FillDependencies(NodeData.ResultParents, parentNodes);
             SimpleParents = FillDependencies(NodeData.SimpleParents, parentNodes);
         }
 
-        private static TaskNode[] FillDependencies(System.Collections.Generic.IList<string> dependencyIdentities, System.Collections.Generic.IReadOnlyDictionary<string, TaskNode> parents)
+        private static TaskNode[] FillDependencies(IList<string> dependencyIdentities, IReadOnlyDictionary<string, TaskNode> parents)
         {
             TaskNode[] dependenciesArray = null;
 
@@ -177,7 +178,7 @@ namespace SYDENOR.Common.Utils.TasksGraph
             return dependenciesArray;
         }
 
-        private static NodeDependency[] FillDependencies(System.Collections.Generic.IList<DependencyIdentity> dependencyIdentities, System.Collections.Generic.IReadOnlyDictionary<string, TaskNode> parents)
+        private static NodeDependency[] FillDependencies(IList<DependencyIdentity> dependencyIdentities, IReadOnlyDictionary<string, TaskNode> parents)
         {
             NodeDependency[] dependenciesArray = null;
 

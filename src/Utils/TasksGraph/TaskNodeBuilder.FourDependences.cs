@@ -61,7 +61,6 @@ namespace SYDENOR.Common.Utils.TasksGraph
 			AddResult(new TaskNode(objects =>
 			{
 				action((TDependence1)objects[0], (TDependence2)objects[1], (TDependence3)objects[2], (TDependence4)objects[3]);
-				return;
 			}, _nodeData));
 		}
 

@@ -49,8 +49,7 @@ namespace SYDENOR.Common.Utils.TasksGraph
 		{
 			var handling = new Func<Task, Task<object>>(async parentTask =>
 			{
-				var result = await resultHandling((Task<TDependence2>)parentTask);
-				return result;
+				return await resultHandling((Task<TDependence2>)parentTask);
 			});
 
 			_nodeData.AddResultParent(new DependencyIdentity(typeof(TDependence2).FullName, handling));
@@ -94,7 +93,6 @@ namespace SYDENOR.Common.Utils.TasksGraph
 			AddResult(new TaskNode(objects =>
 			{
 				action((TDependence1)objects[0]);
-				return;
 			}, _nodeData));
 		}
 

@@ -30,7 +30,6 @@ namespace SYDENOR.Common.Utils.TasksGraph
 			AddResult(new TaskNode(objects =>
 			{
 				action((TDependence1)objects[0], (TDependence2)objects[1], (TDependence3)objects[2], (TDependence4)objects[3], (TDependence5)objects[4], (TDependence6)objects[5]);
-				return;
 			}, _nodeData));
 		}
 

@@ -45,8 +45,7 @@ namespace SYDENOR.Common.Utils.TasksGraph
 		{
 			var handling = new Func<Task, Task<object>>(async parentTask =>
 			{
-				var result = await resultHandling((Task<TDependence4>)parentTask);
-				return result;
+				return await resultHandling((Task<TDependence4>)parentTask);
 			});
 
 			_nodeData.AddResultParent(new DependencyIdentity(typeof(TDependence4).FullName, handling));
@@ -93,7 +92,6 @@ namespace SYDENOR.Common.Utils.TasksGraph
 			AddResult(new TaskNode(objects =>
 			{
 				action((TDependence1)objects[0], (TDependence2)objects[1], (TDependence3)objects[2]);
-				return;
 			}, _nodeData));
 		}
 

@@ -46,8 +46,7 @@ namespace SYDENOR.Common.Utils.TasksGraph
 		{
 			var handling = new Func<Task, Task<object>>(async parentTask =>
 			{
-				var result = await resultHandling((Task<TDependence3>)parentTask);
-				return result;
+				return await resultHandling((Task<TDependence3>)parentTask);
 			});
 
 			_nodeData.AddResultParent(new DependencyIdentity(typeof(TDependence3).FullName, handling));
@@ -94,7 +93,6 @@ namespace SYDENOR.Common.Utils.TasksGraph
 			AddResult(new TaskNode(objects =>
 			{
 				action((TDependence1)objects[0], (TDependence2)objects[1]);
-				return;
 			}, _nodeData));
 		}
 

@@ -68,8 +68,7 @@ namespace SYDENOR.Common.Utils.TasksGraph
 		{
 			var handling = new Func<Task, Task<object>>(async parentTask =>
 			{
-				var result = await resultHandling((Task<TDependence1>) parentTask);
-				return (object) result;
+				return await resultHandling((Task<TDependence1>) parentTask);
 			});
 
 			_nodeData.AddResultParent(new DependencyIdentity(typeof (TDependence1).FullName, handling));
@@ -135,7 +134,6 @@ namespace SYDENOR.Common.Utils.TasksGraph
 			AddResult(new TaskNode(objects =>
 			{
 				action();
-				return;
 			}, _nodeData));
 		}
 

@@ -55,8 +55,7 @@ namespace SYDENOR.Common.Utils.TasksGraph
 					exceptions.Add(ex);
 				}
 
-			var exception = new AggregateException(exceptions);
-			return exception;
+			return new AggregateException(exceptions);
 		}
 	}
 }

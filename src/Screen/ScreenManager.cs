@@ -38,8 +38,8 @@ namespace SYDENOR.Common.Screen {
 		public readonly ScreenSettings Settings;
 
 		public ScreenManager(Game game, ScreenSettings settings) {
-			this._game = game;
-			this.Settings = settings;
+			_game = game;
+			Settings = settings;
 			var screenMode = game.GameView.CurrentDisplayMode;
 			// The first orientation follows the display shape, so the first projection matches it.
 			_orientation = screenMode.Size.SuggestedOrientation();
@@ -91,7 +91,7 @@ namespace SYDENOR.Common.Screen {
 			// Events are raised only on a real change, coordinate system first, then orientation;
 			// the viewport is rebuilt either way.
 			if (orientation != _orientation) {
-				this._orientation = orientation;
+				_orientation = orientation;
 				UpdateProjectionState(CoordinateSystem);
 				Log.Debug(LogCategory.UiEngine, string.Format("CoordinateSystemChanged[coordinateSystem:{0}]", CoordinateSystem));
 				CoordinateSystemChanged(CoordinateSystem);
@@ -136,8 +136,8 @@ namespace SYDENOR.Common.Screen {
 			get {
 				// Scales the coordinate system to the settings height, keeping its aspect ratio:
 				// 1080x1920 at height 960 gives 540x960.
-				var r = (float) CoordinateSystem.Height / Settings.ResolutionHeight;
-				return new Size((int)Math.Round(CoordinateSystem.Width / r), Settings.ResolutionHeight);
+				var scale = (float) CoordinateSystem.Height / Settings.ResolutionHeight;
+				return new Size((int)Math.Round(CoordinateSystem.Width / scale), Settings.ResolutionHeight);
 			}
 		}
 	}

@@ -57,7 +57,7 @@ namespace SYDENOR.Common.Screen
             int resourceWidth =
                 Convert.ToInt32(Math.Round(resolutionHeight * ZeroPointAspectRatio.Ratio));
 
-            LandscapeCoordinateSystem = CalculateLanscapeCoordinateSystem(LandscapeSize, ScreenRatio, resourceWidth, resolutionHeight);
+            LandscapeCoordinateSystem = CalculateLandscapeCoordinateSystem(LandscapeSize, ScreenRatio, resourceWidth, resolutionHeight);
             PortraitCoordinateSystem = CalculatePortraitCoordinateSystem(LandscapeSize, ScreenRatio, resourceWidth, resolutionHeight);
         }
 
@@ -73,7 +73,7 @@ namespace SYDENOR.Common.Screen
         /// </summary>
         private static AspectType[] GetClosestAspectTypes(float ratio)
         {
-            var list = AspectRatio.All.Where(ar => ar.Ratio < ratio || (ar.Ratio - ratio).IsInsignificant(0.01f)).
+            var list = AspectRatio.All.Where(ar => ar.Ratio < ratio || (ar.Ratio - ratio).IsInsignificant(Constants.ToleranceF)).
                                        OrderByDescending(r => r.Ratio).
                                        Select(r => r.Type).
                                        ToArray();
@@ -93,7 +93,7 @@ namespace SYDENOR.Common.Screen
             aspectRatio = (float)landscapeSize.Width / landscapeSize.Height;
         }
 
-        private static Rectangle CalculateLanscapeCoordinateSystem(Size landscapeSize, AspectRatio screenRatio,
+        private static Rectangle CalculateLandscapeCoordinateSystem(Size landscapeSize, AspectRatio screenRatio,
                                                                    int resourceWidth, int resourceHeight)
         {
             Rectangle rect;
@@ -112,19 +112,19 @@ namespace SYDENOR.Common.Screen
         }
 
         private static Rectangle CalculatePortraitCoordinateSystem(Size landscapeSize, AspectRatio screenRatio,
-                                                                   int resourceHeight, int resourceWidth)
+                                                                   int resourceWidth, int resourceHeight)
         {
             Rectangle rect;
             if(screenRatio.LessThan4X3 || screenRatio.MoreThan16X9)
             {
                 rect = CalculateFixedWidthCoordinateSystem(screenRatio.LessThan4X3 ? AspectRatio.Aspect4X3.Ratio : AspectRatio.Aspect16X9.Ratio,
-                                                           resourceHeight, resourceWidth);
+                                                           resourceWidth, resourceHeight);
             }
             else
             {
                 // Screen size is rotated to portrait before computing the fixed-width system.
                 rect = CalculateFixedWidthCoordinateSystem(new Size(landscapeSize.Height, landscapeSize.Width),
-                                                           resourceHeight, resourceWidth);
+                                                           resourceWidth, resourceHeight);
             }
             return rect;
         }

@@ -28,7 +28,7 @@ namespace SYDENOR.Common.UI
 			: base(rootSceneObject, contentManager)
 		{
 			// A popup whose scene has no id gets its class name as the id.
-			if (_sceneObject.Id == null || string.IsNullOrEmpty(_sceneObject.Id))
+			if (string.IsNullOrEmpty(_sceneObject.Id))
 			{
 				_sceneObject.Id = GetType().Name;
 			}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Monosyne;
 using Monosyne.Components;
 using Monosyne.Scene.V2;
+using SYDENOR.Common.Utils;
 
 namespace SYDENOR.Common.UI.Controls {
 	/// <summary>
@@ -31,12 +32,12 @@ namespace SYDENOR.Common.UI.Controls {
 				if(_direction == Direction.Horizontal) {
 					// Positions are only written when off by more than 0.01, so an unchanged
 					// layout does not reassign them.
-					if(Math.Abs(child.TransformModel.Position.X - position.X) > 0.01f) {
+					if(Math.Abs(child.TransformModel.Position.X - position.X) > Constants.ToleranceF) {
 						child.TransformModel.Position = new Vector2D(position.X, child.TransformModel.Position.Y);
 					}
 					position.X += child.Size.Width;
 				} else {
-					if(Math.Abs(child.TransformModel.Position.Y - position.Y) > 0.01f) {
+					if(Math.Abs(child.TransformModel.Position.Y - position.Y) > Constants.ToleranceF) {
 						child.TransformModel.Position = new Vector2D(child.TransformModel.Position.X, position.Y);
 					}
 					position.Y += child.Size.Height;

@@ -133,12 +133,12 @@ namespace SYDENOR.Common.UI.Controls {
 			// the snapshot; otherwise this throws.
 			if (_last != child) {
 				Log.Error(LogCategory.UiEngine | LogCategory.Delete, string.Format("{0}: RemoveView: only last child can be removed! _last is {1}, child is {2}", Id, _last.GetType().FullName, child.GetType().FullName));
-				var child2 = _rtso.Children.FirstOrDefault(c => c == child);
-				if (child2 == null) {
+				var frozenChild = _rtso.Children.FirstOrDefault(c => c == child);
+				if (frozenChild == null) {
 					throw new System.InvalidOperationException(string.Format("{0}: RemoveView: Only last child can be removed. _last is {1}, child is {2}. Tried to remove not last child, but it was not found", Id, _last.GetType().FullName, child.GetType().FullName));
 				}
 				Log.Error(string.Format("{0}: RemoveView: removing not last child {1}, _last is still {2}", Id, child.GetType().FullName, _last.GetType().FullName));
-				_rtso.RemoveChild(child2, mode);
+				_rtso.RemoveChild(frozenChild, mode);
 				_tso.Visible = _tso.Active = _rtso.Children.Count > 0;
 				return;
 			}
@@ -146,8 +146,7 @@ namespace SYDENOR.Common.UI.Controls {
 			// The most recently frozen view is taken back out of the snapshot and made live again,
 			// undoing one AddView.
 			if (_rtso.Children.Count > 0) {
-				var index = _rtso.Children.Count - 1;
-				var newLast = _rtso.Children[index];
+				var newLast = _rtso.Children[_rtso.Children.Count - 1];
 				_rtso.RemoveChild(newLast, ComponentRemoveMode.Detach);
 				_tso.Visible = _tso.Active = _rtso.Children.Count > 0;
 				_root.DrawOrder = _rootDrawOrder.Pop();

@@ -25,16 +25,16 @@ namespace SYDENOR.Common.UI.Controls {
 		private readonly WebImageLoader _webImageLoader;
 		private readonly bool _loadInQueue;
 
-		private CancellationTokenSource _cancellationToken;
+		private CancellationTokenSource _cancellationTokenSource;
 		private string _url;
 		private Stream _stream;
 		public bool SuppressEarlyClean = false;
 
 		public WebImageSceneObject(Game game, WebImageLoader webImageLoader, bool loadInQueue = true)
 			: base(game) {
-			this._game = game;
-			this._webImageLoader = webImageLoader;
-			this._loadInQueue = loadInQueue;
+			_game = game;
+			_webImageLoader = webImageLoader;
+			_loadInQueue = loadInQueue;
 			BlendState = game.RenderSupport.BlendStatesManager.AlphaBlend;
 		}
 
@@ -70,13 +70,13 @@ namespace SYDENOR.Common.UI.Controls {
 		}
 
 		private void CancelCurrentDownload() {
-			if(_cancellationToken != null) {
-				_cancellationToken.Cancel();
+			if(_cancellationTokenSource != null) {
+				_cancellationTokenSource.Cancel();
 			}
 		}
 
 		private async void StartDownload() {
-			var cancellation = _cancellationToken = new CancellationTokenSource();
+			var cancellation = _cancellationTokenSource = new CancellationTokenSource();
 			var task = _loadInQueue
 				? _webImageLoader.LoadInQueue(Url, cancellation.Token)
 				: _webImageLoader.Load(Url, cancellation.Token);
@@ -95,8 +95,8 @@ namespace SYDENOR.Common.UI.Controls {
 			}
 			set {
 				CancelCurrentDownload();
-				_cancellationToken = new CancellationTokenSource();
-				LoadFromStream(value, _cancellationToken);
+				_cancellationTokenSource = new CancellationTokenSource();
+				LoadFromStream(value, _cancellationTokenSource);
 			}
 		}
 

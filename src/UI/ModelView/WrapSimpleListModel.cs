@@ -53,14 +53,14 @@ namespace SYDENOR.Common.UI.ModelView
                 return null;
             }
 
-            var obj = _dataList[linearIndex];
+            var item = _dataList[linearIndex];
 
-            if (obj == null)
+            if (item == null)
             {
                 return null;
             }
 
-            return obj.GetType();
+            return item.GetType();
         }
 
         public void Invalidate(Index index)
@@ -77,9 +77,7 @@ namespace SYDENOR.Common.UI.ModelView
 
             for (int i = 0; i < _dataList.Count; i++)
             {
-                var it = _dataList[i];
-
-                if (EqualityComparer<T>.Default.Equals(item, it))
+                if (EqualityComparer<T>.Default.Equals(item, _dataList[i]))
                 {
                     index = i;
                     break;
@@ -180,7 +178,7 @@ namespace SYDENOR.Common.UI.ModelView
                 return null;
             }
 
-            return list[(int)index.Column];
+            return list[index.Column];
         }
 
 

@@ -6,7 +6,7 @@ namespace SYDENOR.Common.UI.ViewContext
         /// Default: 500 duration fading from 0.6 to 1, with coefficient 0.8 and initial coefficient
         /// 1.
         /// </summary>
-        public FadeSettings() : this(500, 0.6f, 1, 0.8f, 1)
+        public FadeSettings() : this(ShowingBehaviorHelper.DefaultShowDuration, 0.6f, 1, ShowingBehaviorHelper.DefaultFadeCoefficient, ShowingBehaviorHelper.InitialFadeCoefficient)
         {            
         }
 

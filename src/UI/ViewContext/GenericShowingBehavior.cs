@@ -3,6 +3,7 @@ using Monosyne;
 using Monosyne.Scene.V2;
 using Monosyne.Utils;
 using SYDENOR.Common.UI.Controls;
+using SYDENOR.Common.UI.Sound;
 
 namespace SYDENOR.Common.UI.ViewContext
 {
@@ -32,24 +33,24 @@ namespace SYDENOR.Common.UI.ViewContext
         /// </summary>
         protected virtual ShowingBehaviorBuilder CreateBehaviorBuilder(SceneObject view, SceneObject child)
         {
-            ShowingBehaviorBuilder res = ShowingBehaviorHelper.Build(view, child);
+            ShowingBehaviorBuilder builder = ShowingBehaviorHelper.Build(view, child);
 
             if ((Flags & ShowingBehaviorOptions.Fade) == ShowingBehaviorOptions.Fade)
             {
-                res.Fade(FadeSettings);
+                builder.Fade(FadeSettings);
             }
 
             if ((Flags & ShowingBehaviorOptions.Scale) == ShowingBehaviorOptions.Scale)
             {
-                res.Scale(ScaleSettings);
+                builder.Scale(ScaleSettings);
             }
 
             if ((Flags & ShowingBehaviorOptions.Snapshot) == ShowingBehaviorOptions.Snapshot)
             {
-                res.Snapshot();
+                builder.Snapshot();
             }
 
-            return res;
+            return builder;
         }
     }
 
@@ -58,7 +59,7 @@ namespace SYDENOR.Common.UI.ViewContext
     /// </summary>
     public class GenericShowingBehaviorWithFadeOutTask : GenericShowingBehavior, IHidingWithFadeOutTaskBehavior
     {
-        public Func<System.Threading.Tasks.Task> FadeOutTask { get; set; } = null;
+        public Func<System.Threading.Tasks.Task> FadeOutTask { get; set; }
 
         protected override ShowingBehaviorBuilder CreateBehaviorBuilder(SceneObject view, SceneObject child)
         {
@@ -71,15 +72,15 @@ namespace SYDENOR.Common.UI.ViewContext
 
         public virtual async System.Threading.Tasks.Task Hide()
         {
-            if (this.FadeOutTask != null)
+            if (FadeOutTask != null)
             {
-                ShowingBehaviorHelper.UiSound?.Play("spin_click");
+                ShowingBehaviorHelper.UiSound?.Play(UISound.ButtonClick);
 
                 // Cancellation of the fade-out task is swallowed so Hide completes normally; other
                 // exceptions still propagate.
                 try
                 {
-                    await this.FadeOutTask();
+                    await FadeOutTask();
                 }
                 catch (OperationCanceledException)
                 {
@@ -105,26 +106,26 @@ namespace SYDENOR.Common.UI.ViewContext
         /// <returns>Disposer to kill the animation.</returns>
         public IDisposable Hide(SceneObject view, SceneObject child, System.Threading.CancellationToken cancellationToken)
         {
-            var tempBehavior = ShowingBehaviorHelper.Build(view, child);
+            var builder = ShowingBehaviorHelper.Build(view, child);
 
             if ((Flags & ShowingBehaviorOptions.Fade) == ShowingBehaviorOptions.Fade)
             {
-                tempBehavior.Fade(new FadeSettings(DefaultHideDuration, 1, 0.6f, 0.8f, 1));
+                builder.Fade(new FadeSettings(DefaultHideDuration, 1, 0.6f, ShowingBehaviorHelper.DefaultFadeCoefficient, ShowingBehaviorHelper.InitialFadeCoefficient));
             }
 
             if ((Flags & ShowingBehaviorOptions.Scale) == ShowingBehaviorOptions.Scale)
             {
-                tempBehavior.ScaleOut(new ScaleSettings(DefaultHideDuration, 1, 0.3f));
+                builder.ScaleOut(new ScaleSettings(DefaultHideDuration, 1, 0.3f));
             }
 
             if ((Flags & ShowingBehaviorOptions.Snapshot) == ShowingBehaviorOptions.Snapshot)
             {
-                tempBehavior.Snapshot();
+                builder.Snapshot();
             }
 
-            ShowingBehaviorHelper.UiSound?.Play("spin_click");
+            ShowingBehaviorHelper.UiSound?.Play(UISound.ButtonClick);
 
-            return tempBehavior.Show();
+            return builder.Show();
         }
     }
 }

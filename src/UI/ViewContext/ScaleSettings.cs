@@ -5,7 +5,7 @@ namespace SYDENOR.Common.UI.ViewContext
         /// <summary>
         /// Default: 500 duration scaling from 0.6 to 1.
         /// </summary>
-        public ScaleSettings() : this(500, 0.6f, 1)
+        public ScaleSettings() : this(ShowingBehaviorHelper.DefaultShowDuration, ShowingBehaviorHelper.DefaultScaleFrom, ShowingBehaviorHelper.DefaultScaleTo)
         {
         }
 

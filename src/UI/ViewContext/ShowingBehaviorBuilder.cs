@@ -32,8 +32,7 @@ namespace SYDENOR.Common.UI.ViewContext
             _view = view;
             // The animation object created here is the one all effects act on, and it is released
             // with the rest.
-            IDisposable animationObjectDisposable = ShowingBehaviorHelper.AnimationObject(view, child, out _animationSceneObject);
-            _disposables.Add(animationObjectDisposable);
+            _disposables.Add(ShowingBehaviorHelper.AnimationObject(view, child, out _animationSceneObject));
             _framePulse = _animationSceneObject.FramePulse;
         }
 
@@ -79,7 +78,7 @@ namespace SYDENOR.Common.UI.ViewContext
             var backSnapshot = _view as SnapshotBackSceneObject;
             // By default content is added straight to the view; the snapshot and fade steps below
             // can replace this delegate to redirect where content goes.
-            var child = new Action<SceneObject>(c =>
+            var addContent = new Action<SceneObject>(c =>
             {
                 _view.AddChild(c);
                 _disposables.Add(new DisposableSource(() =>
@@ -90,22 +89,19 @@ namespace SYDENOR.Common.UI.ViewContext
 
             if (_scale)
             {
-                var scaleDisposable = ShowingBehaviorHelper.Scale(_animationSceneObject, _framePulse, _scaleSettings);
-                _disposables.Add(scaleDisposable);
+                _disposables.Add(ShowingBehaviorHelper.Scale(_animationSceneObject, _framePulse, _scaleSettings));
             }
 
             if (_scaleOut)
             {
-                var scaleDisposable = ShowingBehaviorHelper.ScaleOut(_animationSceneObject, _framePulse, _scaleSettings);
-                _disposables.Add(scaleDisposable);
+                _disposables.Add(ShowingBehaviorHelper.ScaleOut(_animationSceneObject, _framePulse, _scaleSettings));
             }
 
             // Snapshot only applies when the view is a SnapshotBackSceneObject; otherwise the flag
             // is ignored.
             if (_snapshot && backSnapshot != null)
             {
-                IDisposable sn = ShowingBehaviorHelper.Snapshot(backSnapshot, out child);
-                _disposables.Add(sn);
+                _disposables.Add(ShowingBehaviorHelper.Snapshot(backSnapshot, out addContent));
             }
 
             if (_fade)
@@ -114,16 +110,15 @@ namespace SYDENOR.Common.UI.ViewContext
                 // content in a fade object.
                 if (_snapshot && backSnapshot != null)
                 {
-                    IDisposable fade = ShowingBehaviorHelper.Fade(_view.Game, _framePulse, backSnapshot, _fadeSettings);
-                    _disposables.Add(fade);
+                    _disposables.Add(ShowingBehaviorHelper.Fade(_view.Game, _framePulse, backSnapshot, _fadeSettings));
                 }
                 else
                 {
                     // The current target is kept so the fade object goes where content would have
                     // gone, and the content then goes inside the fade object.
-                    var addToParent = child;
+                    var addToParent = addContent;
                     FadeSceneObject fadeSo;
-                    IDisposable fade = ShowingBehaviorHelper.Fade(_view.Game, _framePulse, out fadeSo, out child, _fadeSettings, ComponentRemoveMode.Dispose);
+                    IDisposable fade = ShowingBehaviorHelper.Fade(_view.Game, _framePulse, out fadeSo, out addContent, _fadeSettings, ComponentRemoveMode.Dispose);
                     addToParent(fadeSo);
                     _disposables.Add(fade);
                 }
@@ -131,7 +126,7 @@ namespace SYDENOR.Common.UI.ViewContext
 
             // Runs last so the animation object lands at the end of whatever chain the steps above
             // built.
-            child(_animationSceneObject);
+            addContent(_animationSceneObject);
             _disposables.Add(_animationSceneObject);
         }
 

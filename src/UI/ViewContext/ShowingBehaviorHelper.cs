@@ -24,7 +24,7 @@ namespace SYDENOR.Common.UI.ViewContext
     /// </summary>
     public static class ShowingBehaviorHelper
     {
-        static readonly Logger Log = LogManager.Default.GetLogger("ShowingBehavior", null);
+        static readonly Logger Log = LogManager.Default.GetLogger("ShowingBehavior");
 
         public const float DefaultShowDuration = 500;
         public const float DefaultScaleFrom = 0.6f;

@@ -21,7 +21,7 @@ namespace SYDENOR.Common.UI.ViewContext
     /// </summary>
     public class TournamaniaSaPopupShowingBeahavior : IShowingBehavior
     {
-        private static readonly Logger Log = LogManager.Default.GetLogger("TournamaniaSaShowingBehaviour", null);
+        private static readonly Logger Log = LogManager.Default.GetLogger("TournamaniaSaShowingBehaviour");
 
         private readonly Rectangle _hole;
 
@@ -77,7 +77,7 @@ namespace SYDENOR.Common.UI.ViewContext
             var animator = new Animator(animationSceneObject.FramePulse);
             // One tween drives both fade and scale: at f = 1 each strip fades to 0.8 and the popup
             // reaches full size; at start fade is 0.48 and scale 0.6.
-            animator.LinearInterpolation(500f, 0.6f, 1f,
+            animator.LinearInterpolation(ShowingBehaviorHelper.DefaultShowDuration, ShowingBehaviorHelper.DefaultScaleFrom, ShowingBehaviorHelper.DefaultScaleTo,
                                        f =>
                                        {
                                            foreach (var fsObject in fadesContainer.Children.OfType<FadeSceneObject>())

@@ -32,7 +32,7 @@ namespace SYDENOR.Common.UI.ViewContext
     {
         public delegate ViewContext Factory(SceneObject view, string tag);
 
-        private static readonly Logger Log = LogManager.Default.GetLogger("ViewContext", null);
+        private static readonly Logger Log = LogManager.Default.GetLogger("ViewContext");
         private static int _counter;
 
         private readonly SceneObject _view;
@@ -147,27 +147,27 @@ namespace SYDENOR.Common.UI.ViewContext
                 _navigationStack.Register(popup);
 
             IShowingBehavior behavior = null;
-            IDisposable bResult = null;
+            IDisposable showEffect = null;
 
             try
             {
                 // Without a behavior, the snapshot background with fade, scale and hide effects is
                 // used.
                 behavior = showingBehavior ?? ShowingBehaviorHelper.SnapshotBackShowingWithHideBehavior;
-                bResult = behavior.Show(_view, popup);
+                showEffect = behavior.Show(_view, popup);
                 
                 popup.OnShow();
 
                 var res = await TaskUtils.FromEvent<OperationResult<T>>(
-                    a => popup.Close += a,
-                    b => popup.Close -= b,
+                    handler => popup.Close += handler,
+                    handler => popup.Close -= handler,
                     cancellationToken);
 
                 // Cleared after normal disposal so the finally block does not fade out or dispose
                 // a second time.
                 await HideWithFadeOut(behavior);
-                bResult.Dispose();
-                bResult = null;
+                showEffect.Dispose();
+                showEffect = null;
 
                 return res;
             }
@@ -195,11 +195,11 @@ namespace SYDENOR.Common.UI.ViewContext
                     }
                 }
 
-                if (bResult != null)
+                if (showEffect != null)
                 {
                     await HideWithFadeOut(behavior);
                 }
-                bResult?.Dispose();
+                showEffect?.Dispose();
                 // Unregistered last so the popup stays tracked until its effects are removed.
                 if (!popup.SkipRegistrationInNavigationStack)
                     _navigationStack.Unregister(popup);

@@ -129,10 +129,10 @@ namespace SYDENOR.Common.EventStreaming
         /// </summary>
         private async void Dispatch()
         {
-            await DispathcAsync();
+            await DispatchAsync();
         }
 
-        private async Task DispathcAsync()
+        private async Task DispatchAsync()
         {
             Queue<EventModel> events;
             // Swapping the queue out under the lock lets new events be queued while this batch is

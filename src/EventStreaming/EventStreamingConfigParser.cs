@@ -55,9 +55,8 @@ namespace SYDENOR.Common.EventStreaming
                 logConfig.base_url);
         }
 
-        private static void GetGroupInfo(EventInfo model, Dictionary<string, Dictionary<string, string>> groups, string key)
+        private static void GetGroupInfo(EventInfo model, Dictionary<string, Dictionary<string, string>> groups, string group)
         {
-            string group = key;
             Dictionary<string, string> groupDescription;
             if (group != null && groups.TryGetValue(group, out groupDescription))
             {

@@ -91,9 +91,9 @@ namespace SYDENOR.Common.EventStreaming
         /// Example: Seed 123456789 gives 23456789, kept when Percent is at least that. One Seed
         /// gives the same result for every event of a type.
         /// </summary>
-        private bool Condition(EventInfo i)
+        private bool Condition(EventInfo eventInfo)
         {
-            return i != null && Seed % MaxPercent <= i.Percent;
+            return eventInfo != null && Seed % MaxPercent <= eventInfo.Percent;
         }
 
         public void Dispose()

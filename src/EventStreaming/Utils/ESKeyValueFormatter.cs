@@ -17,25 +17,25 @@ namespace SYDENOR.Common.EventStreaming.Utils
         public Dictionary<string, string> ToKeyValuePairs(object request)
         {
             // A dictionary passed in is returned as is, not copied.
-            var eventModel = request as Dictionary<string, string>;
-            if (eventModel != null)
+            var alreadyFormed = request as Dictionary<string, string>;
+            if (alreadyFormed != null)
             {
-                return eventModel;
+                return alreadyFormed;
             }
             var type = request.GetType();
 
-            FieldInfo[] properties;
+            FieldInfo[] fields;
             lock (_lock)
             {
-                if (!_cache.TryGetValue(type, out properties))
+                if (!_cache.TryGetValue(type, out fields))
                 {
                     // GetRuntimeFields includes private, backing and inherited fields, so these
                     // also become keys.
-                    _cache[type] = properties = type.GetRuntimeFields().ToArray();
+                    _cache[type] = fields = type.GetRuntimeFields().ToArray();
                 }
             }
-            var res = new Dictionary<string, string>(properties.Length);
-            foreach (var field in properties)
+            var res = new Dictionary<string, string>(fields.Length);
+            foreach (var field in fields)
             {
                 var value = field.GetValue(request);
                 // Enums are written as their numeric value; the int cast assumes an int-sized

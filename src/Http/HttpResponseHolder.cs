@@ -10,7 +10,7 @@ namespace SYDENOR.Common.Http
     /// </summary>
     public static class HttpResponseHolder
     {
-        private static readonly Queue<HttpResponse<string>> Responses = new Queue<HttpResponse<string>>(2);
+        private static readonly Queue<HttpResponse<string>> Responses = new Queue<HttpResponse<string>>(Capacity);
 
         private const int Capacity = 2;
         /// <summary>

@@ -30,8 +30,7 @@ namespace SYDENOR.Common.Network
             using (var reader = new JsonTextReader(sr))
             {
                 var ser = new JsonSerializer();
-                var result = ser.Deserialize<T>(reader);
-                return result;
+                return ser.Deserialize<T>(reader);
             }
         }
         public byte[] Serialize(object dto)
@@ -40,8 +39,7 @@ namespace SYDENOR.Common.Network
             var strData = JsonConvert.SerializeObject(dto);
             // Encodes as UTF-16 (Encoding.Unicode), two bytes per char, so "{}" becomes 4 bytes;
             // the receiving side has to decode it the same way.
-            var data = System.Text.Encoding.Unicode.GetBytes(strData);
-            return data;
+            return System.Text.Encoding.Unicode.GetBytes(strData);
         }
     }
 }

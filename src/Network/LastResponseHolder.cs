@@ -56,7 +56,7 @@ namespace SYDENOR.Common.Network
             return string.Join("\r\n", requests);
         }
 
-        private static void Add(RequestObject obj)
+        private static void Add(RequestObject request)
         {
             lock (_lock)
             {
@@ -64,7 +64,7 @@ namespace SYDENOR.Common.Network
                 {
                     if (_requests.Count > 0) _requests.Dequeue();
                 }
-                _requests.Enqueue(obj);
+                _requests.Enqueue(request);
             }
         }
 

@@ -154,7 +154,7 @@ namespace SYDENOR.Common.Network
 
             if (string.IsNullOrEmpty(url))
             {
-                Log.Warn(LogCategory.Network, $"Failed loading web image by empty url");
+                Log.Warn(LogCategory.Network, "Failed loading web image by empty url");
                 return null;
             }
 

@@ -10,9 +10,7 @@ namespace SYDENOR.Common.Resources
         /// </summary>
         public static string GetFolderPath(string resourcePath)
         {
-            string directoryName = Path.GetDirectoryName(resourcePath);
-            string path = FixSlashes(directoryName);
-            return path;
+            return FixSlashes(Path.GetDirectoryName(resourcePath));
         }
 
         public static string FixSlashes(string resourcePath)

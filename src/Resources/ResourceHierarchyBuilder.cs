@@ -41,7 +41,7 @@ namespace SYDENOR.Common.Resources
         {
             var entries = storage.GetEntries();
             var files = entries.Where(e => e.Type == StorageEntry.EntryType.File).ToArray();
-            var zipFiles = files.Where(f => IsPackage(f.Path)).ToArray();
+            var packageFiles = files.Where(f => IsPackage(f.Path)).ToArray();
 
             IHierarchicContentManager contentMgr;
 
@@ -49,11 +49,11 @@ namespace SYDENOR.Common.Resources
             // parent.
             if(files.Any())
             {
-                if(zipFiles.Any())
+                if(packageFiles.Any())
                 {
                     // Only the first package file is used; other files in the same directory are
                     // then not loaded.
-                    var file = zipFiles.First();
+                    var file = packageFiles.First();
 
                     if(file.Path.EndsWith(".zip"))
                     {

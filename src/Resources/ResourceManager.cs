@@ -27,14 +27,14 @@ namespace SYDENOR.Common.Resources
         public int CoordinateSystemHeight { get; private set; }
 
 
-        public ResourceManager(Game platform)
+        public ResourceManager(Game game)
         {
             Log.Info(LogCategory.Resources | LogCategory.Init, "Building content manager hierarchy...");
-            _game = platform;
+            _game = game;
 
-            var rhBuilder = new ResourceHierarchyBuilder(platform);
-            var zipArchiv = platform.Platform.FileSystem.AssetStorage.CreateZipArchive(PackageName);
-            AssetStorage = new ZipStorage(zipArchiv, string.Empty);
+            var rhBuilder = new ResourceHierarchyBuilder(game);
+            var zipArchive = game.Platform.FileSystem.AssetStorage.CreateZipArchive(PackageName);
+            AssetStorage = new ZipStorage(zipArchive, string.Empty);
 
             rhBuilder.Build(AssetStorage);
 
@@ -103,27 +103,24 @@ namespace SYDENOR.Common.Resources
                 // Binary packages are read from "package.bip"; everything else comes from
                 // "package.zip" in the same storage. The Tag records which of the two was used.
                 var package = storage.CreateBinaryPackage("package.bip", true);
-                var binaryContentManager = new HierarchicContentManager(
+                return new HierarchicContentManager(
                     parent: parentCM != null ? parentCM.Resource : null,
                     contentManager: new PackageContentManager(_game, package)
                 )
                 {
                     Tag = id + "/package.bip"
                 };
-
-                return binaryContentManager;
             }
 
             // zip package
-            var zipArchive = new ZipStorage(storage.CreateZipArchive("package.zip"), string.Empty);
-            var contentManager = new HierarchicContentManager(
+            var zipStorage = new ZipStorage(storage.CreateZipArchive("package.zip"), string.Empty);
+            return new HierarchicContentManager(
                 parent: parentCM != null ? parentCM.Resource : null,
-                contentManager: new ContentManager(_game, zipArchive)
+                contentManager: new ContentManager(_game, zipStorage)
             )
             {
                 Tag = id + "/package.zip"
             };
-            return contentManager;
         }
 
         public void RemoveExternalResource(string id)
@@ -146,7 +143,7 @@ namespace SYDENOR.Common.Resources
 
         private Tuple<bool, Version> GetRemoteAssetsSettings()
         {
-            Log.Debug(LogCategory.Resources | LogCategory.Read, string.Format("Getting remote assets settings"));
+            Log.Debug(LogCategory.Resources | LogCategory.Read, "Getting remote assets settings");
             try
             {
                 var path = "assets.version";
@@ -362,13 +359,13 @@ namespace SYDENOR.Common.Resources
 
         public bool ContentManagerExists(string path)
         {
-			if(this._map.ContainsKey(path))
+			if(_map.ContainsKey(path))
 			{
 				return true;
 			}
-			lock(this._mapExt)
+			lock(_mapExt)
 			{
-				return this._mapExt.ContainsKey(path);
+				return _mapExt.ContainsKey(path);
 			}
         }
 

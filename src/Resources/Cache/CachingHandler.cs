@@ -48,9 +48,9 @@ namespace SYDENOR.Common.Resources.Cache
                 // download already in progress rather than starting another.
                 if (WaitersMap.TryGetValue(hash, out waiters))
                 {
-                    var tsc = new TaskCompletionSource<HttpResponseMessage>();
-                    waiters.Add(tsc);
-                    return tsc.Task;
+                    var waiter = new TaskCompletionSource<HttpResponseMessage>();
+                    waiters.Add(waiter);
+                    return waiter.Task;
                 }
             }
             if (!_forceReload)
@@ -78,9 +78,9 @@ namespace SYDENOR.Common.Resources.Cache
                     //store in cache and return it
                     return LoadAndStore(hash, request, cancellationToken);
                 }
-                var tsc = new TaskCompletionSource<HttpResponseMessage>();
-                waiters.Add(tsc);
-                return tsc.Task;
+                var waiter = new TaskCompletionSource<HttpResponseMessage>();
+                waiters.Add(waiter);
+                return waiter.Task;
             }
         }
 

@@ -211,7 +211,7 @@ namespace SYDENOR.Common.SocialNetwork
         {
             try
             {
-                LogCategoryExtension.Info(Log, LogCategory.Social, $"Aquiring permissions: {string.Join(",", requestedPermissions)}");
+                Log.Info(LogCategory.Social, $"Aquiring permissions: {string.Join(",", requestedPermissions)}");
                 // Permissions with no Facebook name are dropped, so an empty request can map to
                 // nothing and report success.
                 var requestedFbPermissions = SocialToFacebookPermission(requestedPermissions);
@@ -226,7 +226,7 @@ namespace SYDENOR.Common.SocialNetwork
                             }
                             catch (Exception e)
                             {
-                                LogCategoryExtension.Error(Log, LogCategory.Social, $"Unable to request new permissions {string.Join(",", requestedFbPermissions)}", e);
+                                Log.Error(LogCategory.Social, $"Unable to request new permissions {string.Join(",", requestedFbPermissions)}", e);
                                 throw;
                             }
                             // True only when every requested permission was granted; extra grants
@@ -296,7 +296,7 @@ namespace SYDENOR.Common.SocialNetwork
                             }
                             catch (Exception e)
                             {
-                                LogCategoryExtension.Error(Log, LogCategory.Social, $"Unable to request new permissions {string.Join(",", requestedFbPermissions)}", e);
+                                Log.Error(LogCategory.Social, $"Unable to request new permissions {string.Join(",", requestedFbPermissions)}", e);
                                 // A failed request is reported as a decline before the exception
                                 // is rethrown for classification.
                                 LogEvent(() => new FacebookInternalPermissionsFlowEvent("PERMISSION_REQUEST_DECLINE", string.Join(",", requestedPermissions), source ?? "unknown", string.Empty));
@@ -424,7 +424,7 @@ namespace SYDENOR.Common.SocialNetwork
                     trialNo ++;
                     return await WrapExceptionInternal(taskFunc, source);
                 }
-                catch (global::Core.NoResponseException)
+                catch (Core.NoResponseException)
                 {
                     // WrapExceptionInternal has turned a lost connection into NoResponseException.
                     // On the last attempt the exception is rethrown to the caller.
@@ -448,7 +448,7 @@ namespace SYDENOR.Common.SocialNetwork
             {
                 // A lost connection is not classified or sent to analytics, and it does not
                 // trigger re-login.
-                throw new global::Core.NoResponseException(ex.Message, ex);
+                throw new Core.NoResponseException(ex.Message, ex);
             }
             catch (FacebookException ex)
             {
@@ -519,7 +519,7 @@ namespace SYDENOR.Common.SocialNetwork
             }
             catch (Exception e)
             {
-                LogCategoryExtension.Warn(Log, "Send ES event failed: {0} --> {1}", e.Message, e.StackTrace);
+                Log.Warn("Send ES event failed: {0} --> {1}", e.Message, e.StackTrace);
             }
         }
     }

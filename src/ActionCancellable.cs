@@ -5,7 +5,7 @@ namespace SYDENOR.Common
     /// <summary>
     /// Adapts an action to ICancallable; Accept does nothing.
     /// </summary>
-    public class ActionCancellable : ICancallable, IAcceptable
+    public class ActionCancellable : ICancallable
     {
         private readonly Action _action;
 

@@ -19,7 +19,7 @@ namespace SYDENOR.Common
         private readonly IContentManager _contentManager;
         private readonly DebugConsoleSettings _settings;
         private Effect _effect;
-        private TextLineRenderer[] _fonts;
+        private TextLineRenderer[] _lineRenderers;
 
         public IDebugDisplay DebugDisplay
         {
@@ -37,18 +37,17 @@ namespace SYDENOR.Common
         {
             // One renderer per possible line, so Draw can index by line number; MaxLines is read
             // once here.
-            _fonts = new TextLineRenderer[_debugDisplay.MaxLines];
+            _lineRenderers = new TextLineRenderer[_debugDisplay.MaxLines];
             var glyphMap = _contentManager.Load<AbstractGlyphMap>(_settings.FontPath);
-            for (var i = 0; i < _fonts.Length; i++)
+            for (var i = 0; i < _lineRenderers.Length; i++)
             {
-                var text = new TextLineRenderer
+                _lineRenderers[i] = new TextLineRenderer
                 {
                     LetterSpacing = 1,
                     UseKerning = false,
                     UseAdvance = true,
                     GlyphMap = glyphMap
                 };
-                _fonts[i] = text;
             }
 
             _effect = new VertexColor(RenderSupport);
@@ -60,18 +59,18 @@ namespace SYDENOR.Common
 
             var lines = _debugDisplay.GetDebugLines();
             var point = Game.GetCurrentProjection().GetLeftTop();
-            // Assumes GetDebugLines never returns more than MaxLines entries, otherwise _fonts[i]
+            // Assumes GetDebugLines never returns more than MaxLines entries, otherwise _lineRenderers[i]
             // throws.
             for (var i = 0; i < lines.Count; i ++)
             {
                 var line = lines[i];
-                var text = _fonts[i];
-                text.Text = line.Text;
-                text.Draw(point, Vector2D.Zero, Matrix2D.Identity, line.Color, renderSupport.QuadBatch);
+                var renderer = _lineRenderers[i];
+                renderer.Text = line.Text;
+                renderer.Draw(point, Vector2D.Zero, Matrix2D.Identity, line.Color, renderSupport.QuadBatch);
 
                 // Each line starts below the previous one's measured height, so line spacing
                 // follows the glyph map.
-                point.Y += text.TextBounds.Height;
+                point.Y += renderer.TextBounds.Height;
             }
 
             // Pops the alpha-blend state pushed above before children draw, so they render with

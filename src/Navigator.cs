@@ -13,8 +13,7 @@ namespace SYDENOR.Common
 
         public Navigator(Game game) : base(game)
         {
-            var rootScene = new SceneObject(game);
-            _rootScene = rootScene;
+            _rootScene = new SceneObject(game);
             _rootScene.Id = "Navigator.RootScene";
             // The root is added as a game component, so it is created and disposed together with
             // the navigator.

@@ -48,30 +48,30 @@ namespace SYDENOR.Common
         {
             _name = name;
             _exclusive = exclusive;
-            _rects = objects.Select(o => OnSelector(o, mode)).ToArray();
+            _rects = objects.Select(o => CalculateRectangle(o, mode)).ToArray();
         }
 
-        private Rectangle OnSelector(SceneObject o, Mode mode)
+        private Rectangle CalculateRectangle(SceneObject sceneObject, Mode mode)
         {
             // Rectangles are computed once here in parent space, so later moves or scaling of the
             // objects are not tracked.
-            var transform = o.Parent.CalculateTransformModel();
+            var transform = sceneObject.Parent.CalculateTransformModel();
             Vector2D pos, size;
             if (mode == Mode.TouchArea)
             {
-                var touchablePosition = o.TransformModel.Position - o.TransformModel.Origin + o.TouchableArea.Position;
+                var touchablePosition = sceneObject.TransformModel.Position - sceneObject.TransformModel.Origin + sceneObject.TouchableArea.Position;
 
                 pos = transform.TransformVector(touchablePosition);
                 // Size is the transformed far corner minus the transformed origin, so parent scale
-                // applies. For a 100x50 area at scale 2 under an identity parent, the size is
+                // applies. For topLeft 100x50 area at scale 2 under an identity parent, the size is
                 // 200x100.
-                size = transform.TransformVector(new Vector2D(o.TouchableArea.Width, o.TouchableArea.Height) * o.TransformModel.Scale + touchablePosition) - pos;
+                size = transform.TransformVector(new Vector2D(sceneObject.TouchableArea.Width, sceneObject.TouchableArea.Height) * sceneObject.TransformModel.Scale + touchablePosition) - pos;
             }
             else
             {
-                var a = o.TransformModel.Position - o.TransformModel.Origin;
-                pos = transform.TransformVector(a);
-                size = transform.TransformVector(new Vector2D(o.Size.Width, o.Size.Height) * o.TransformModel.Scale + a) - pos;
+                var topLeft = sceneObject.TransformModel.Position - sceneObject.TransformModel.Origin;
+                pos = transform.TransformVector(topLeft);
+                size = transform.TransformVector(new Vector2D(sceneObject.Size.Width, sceneObject.Size.Height) * sceneObject.TransformModel.Scale + topLeft) - pos;
             }
             // The size is truncated to int, so fractional edges are dropped.
             return new Rectangle(pos, new Size((int)size.X, (int)size.Y));

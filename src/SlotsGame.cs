@@ -17,7 +17,7 @@ namespace SYDENOR.Common
     /// Base game that wires resources, screen settings and gesture input, and forwards translated
     /// gestures to OnTranslated.
     /// </summary>
-    public abstract class SlotsGame : Monosyne.Game
+    public abstract class SlotsGame : Game
     {
         public readonly DateTime GameCreateTime;
 
@@ -59,9 +59,9 @@ namespace SYDENOR.Common
         {
             // Order matters: screen settings need ResourceManager.CoordinateSystemHeight, and
             // touches must exist before subscribing.
-            this.InitializeResources();
-            this.InitializeScreenSettings();
-            this.InitializeTouches();
+            InitializeResources();
+            InitializeScreenSettings();
+            InitializeTouches();
 
             _screenManager.ViewPortChanged += OnViewPortChanged;
             _screenManager.ProjectionChanged += OnProjectionChanged;
@@ -69,15 +69,15 @@ namespace SYDENOR.Common
             Platform.GameView.DisplayModeChange += GameViewOnDisplayModeChange;
 
             // Navigator is created only here, so it is null until OnInitialize runs.
-            this.Navigator = new Navigator(this);
-            this.EventStreaming = new EventStreamingService();
+            Navigator = new Navigator(this);
+            EventStreaming = new EventStreamingService();
 
-            this.SubscribeOnTouches();
+            SubscribeOnTouches();
         }
 
         private void InitializeResources()
         {
-            this.ResourceManager = this.CreateResourceManager();
+            ResourceManager = CreateResourceManager();
         }
 
         private void InitializeScreenSettings()
@@ -99,7 +99,7 @@ namespace SYDENOR.Common
 
         protected void GameViewOnDisplayModeChange(DisplayMode mode)
         {
-            RenderSupport.DefaultRasterizerContext = this.RenderSupport.RasterizerContextBuilder.Build(new RasterizerContextDescription
+            RenderSupport.DefaultRasterizerContext = RenderSupport.RasterizerContextBuilder.Build(new RasterizerContextDescription
             {
                 ViewPort = ViewPort.CreateViewPort(0, 0, mode.Width, mode.Height, RenderSupport.DefaultProjectionState.Description.ParallelProjection, AspectMode.UniformToFit),
                 ViewPortEnable = true
@@ -144,7 +144,7 @@ namespace SYDENOR.Common
             }
         }
 
-        protected override void OnRenderFrame(Monosyne.GameTime time, RenderSupport renderSupport)
+        protected override void OnRenderFrame(GameTime time, RenderSupport renderSupport)
         {
             // Clears color, depth and stencil every frame before drawing the scene.
             GraphicsDevice.Clear(ClearPlane.Color | ClearPlane.Depth | ClearPlane.Stencil, Color.Black, 0f, 0);
@@ -153,12 +153,12 @@ namespace SYDENOR.Common
 
         private void OnViewPortChanged(ViewPort viewPort)
         {
-            this.TouchTranslator.ViewPort = viewPort;
+            TouchTranslator.ViewPort = viewPort;
         }
 
         private void OnProjectionChanged(RectangleF projection)
         {
-            this.TouchTranslator.CoordinateSystem = projection;
+            TouchTranslator.CoordinateSystem = projection;
         }
 
         protected override void Dispose(bool disposing)

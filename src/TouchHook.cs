@@ -13,7 +13,7 @@ namespace SYDENOR.Common
     /// Overlay closer that cancels when the player touches outside the given objects and registers
     /// on the navigation stack so back handling can close it.
     /// </summary>
-    public class TouchHook : ICancallable, IAcceptable, IDisposable
+    public class TouchHook : ICancallable, IDisposable
     {
         private readonly string _name;
         private readonly Navigator _navigator;

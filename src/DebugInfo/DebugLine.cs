@@ -82,8 +82,7 @@ namespace SYDENOR.Common.DebugInfo
 
         public void Update(string text, Color? color = null)
         {
-            var lWc = new LineWithColor(text, color ?? DebugColors.InfoColor);
-            Update(lWc);
+            Update(new LineWithColor(text, color ?? DebugColors.InfoColor));
         }
 
         public void Update(Color color)

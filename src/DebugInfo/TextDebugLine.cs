@@ -17,7 +17,7 @@ namespace SYDENOR.Common.DebugInfo
             _color = color;
         }
 
-        public void Change(string text, Monosyne.Color color)
+        public void Change(string text, Color color)
         {
             _text = text;
             _color = color;

@@ -23,10 +23,10 @@ namespace SYDENOR.Common.Env
         public void Write<T>(Stream stream, T value)
         {
             // Disposing the writer flushes the JSON and closes the caller's stream.
-            using (StreamWriter sr = new StreamWriter(stream))
+            using (StreamWriter writer = new StreamWriter(stream))
             {
                 JsonSerializer serializer = JsonSerializer.CreateDefault();
-                serializer.Serialize(sr, value);
+                serializer.Serialize(writer, value);
             }
         }
     }

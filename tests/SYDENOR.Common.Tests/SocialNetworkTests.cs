@@ -15,7 +15,7 @@ namespace SYDENOR.Common.Tests
     public class SocialNetworkTests
     {
         [Fact]
-        public async Task SocialNetworkJobRunsOverTheSignInStandIn()
+        public async Task SocialNetworkRunsOverTheSignInStandIn()
         {
             using (var assets = TestAssets.Default())
             {

@@ -14,10 +14,10 @@ namespace SYDENOR.Common.Utils.TasksGraph
         private readonly Func<object[], Task<TResult>> _taskFactory;
         private Task<TResult> _task;
 
-        public TaskNode(Func<object[], Task<TResult>> result, TaskNodeData nodeData)
+        public TaskNode(Func<object[], Task<TResult>> taskFactory, TaskNodeData nodeData)
             : base(nodeData)
         {
-            _taskFactory = result;
+            _taskFactory = taskFactory;
         }
 
         /// <summary>

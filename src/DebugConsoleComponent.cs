@@ -59,8 +59,8 @@ namespace SYDENOR.Common
 
             var lines = _debugDisplay.GetDebugLines();
             var point = Game.GetCurrentProjection().GetLeftTop();
-            // Assumes GetDebugLines never returns more than MaxLines entries, otherwise _lineRenderers[i]
-            // throws.
+            // Assumes GetDebugLines never returns more than MaxLines entries, otherwise
+            // _lineRenderers[i] throws.
             for (var i = 0; i < lines.Count; i ++)
             {
                 var line = lines[i];

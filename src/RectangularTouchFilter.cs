@@ -63,7 +63,7 @@ namespace SYDENOR.Common
 
                 pos = transform.TransformVector(touchablePosition);
                 // Size is the transformed far corner minus the transformed origin, so parent scale
-                // applies. For topLeft 100x50 area at scale 2 under an identity parent, the size is
+                // applies. For a 100x50 area at scale 2 under an identity parent, the size is
                 // 200x100.
                 size = transform.TransformVector(new Vector2D(sceneObject.TouchableArea.Width, sceneObject.TouchableArea.Height) * sceneObject.TransformModel.Scale + touchablePosition) - pos;
             }
